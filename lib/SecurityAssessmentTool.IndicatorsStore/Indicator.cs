@@ -6,7 +6,9 @@ namespace SecurityAssessmentTool.IndicatorsStore
 {
     /// <summary>
     /// One security indicator of the configuration. Selected is the persisted selection; CustomIndicator marks a
-    /// customer (unsigned) script. Permissions look like "AAD.GraphAPI/User.Read.All".
+    /// customer script. Permissions look like "AAD.GraphAPI/User.Read.All". ScriptPath is the indicator's script,
+    /// relative to the configuration folder until the indicators are loaded; IsSigned tells whether its signature
+    /// was verified.
     /// </summary>
     public class Indicator
     {
@@ -23,6 +25,8 @@ namespace SecurityAssessmentTool.IndicatorsStore
         public List<IndicatorsADType> Targets { get; set; }
         public List<string> Permissions { get; set; } = new List<string>();
         public bool CustomIndicator { get; set; }
+        public string ScriptPath { get; set; }
+        public bool IsSigned { get; set; }
 
         internal Indicator Copy()
         {

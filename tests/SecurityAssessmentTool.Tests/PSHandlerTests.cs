@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using SecurityAssessmentTool.Common;
+using SecurityAssessmentTool.ConfigManager;
+using SecurityAssessmentTool.IndicatorsStore;
+using SecurityAssessmentTool.PoSh;
+using SecurityAssessmentTool.ResultsStore;
+using SecurityAssessmentTool.ResultsStore.Common;
+using Solbetec.PSSecurityIndicatorResult;
+using Xunit;
+
+namespace SecurityAssessmentTool.Tests
+{
+    public class PSHandlerTests
+    {
+        private static readonly Dictionary<string, object> ADParameters = new Dictionary<string, object>
+        {
+            ["ForestName"] = "corp.example",
+            ["DomainNames"] = new[] { "corp.example", "emea.corp.example" },
+            ["StartAttackWindow"] = new DateTime(2024, 6, 9),
+            ["EndAttackWindow"] = new DateTime(2024, 6, 14)
+        };
+
+        static PSHandlerTests()
+        {
+            // The Active Directory stand-in module, found by name as the real one is on Windows.
+            Environment.SetEnvironmentVariable("PSModulePath", Path.Combine(AppContext.BaseDirectory, "Modules") + Path.PathSeparator +
+                Environment.GetEnvironmentVariable("PSModulePath"));
+        }
+
+        private static ResultsStore.ResultsStore Results(IndicatorsConfiguration configuration)
+        {
+            ResultsStore.ResultsStore results = new ResultsStore.ResultsStore();
+            results.Initialize(new StoreFactory(configuration).GetStore(IndicatorsADType.AD));
+            return results;
+        }
+
+        // One selected AD indicator for each script, written to a temporary file.
+        private static ResultsStore.ResultsStore Results(bool signed, bool custom, params string[] scripts)
+        {
+            IndicatorsConfiguration configuration = new IndicatorsConfiguration { Categories = { new Category { ID = 1, Name = "Tests" } } };
+            foreach (string script in scripts)
+            {
+                string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ps1");
+                File.WriteAllText(path, script);
+                configuration.Indicators.Add(new Indicator
+                {
+                    UUID = Guid.NewGuid(), Name = script, CategoryID = 1, Selected = true, Targets = new List<IndicatorsADType> { IndicatorsADType.AD },
+                    ScriptPath = path, IsSigned = signed, CustomIndicator = custom
+                });
+            }
+            return Results(configuration);
+        }
+
+        [Fact]
+        public void ShippedADIndicatorsRunAgainstTheStandIn()
+        {
+            ConfigurationManager manager = ConfigManagerTests.Load();
+            manager.LoadIndicators(out string errorMsg);
+            ResultsStore.ResultsStore results = Results(manager.GetConfiguration());
+            List<(string, ExecutionState)> changes = new List<(string, ExecutionState)>();
+            int completions = 0;
+            results.IndicatorStateChanged += (sender, e) => changes.Add((e.Indicator.ShortName, e.State));
+            results.ExecutionCompleted += (sender, e) => completions++;
+            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
+            handler.Initialize(ADParameters, results, manager.GetSettings(), true);
+            DateTime before = DateTime.UtcNow;
+
+            handler.RunIndicators();
+
+            Assert.InRange(handler.StartTime, before, DateTime.UtcNow);
+            Assert.Equal(1, completions);
+            Assert.Equal(new[] { ("PasswordNeverExpires", ExecutionState.InProgress), ("PasswordNeverExpires", ExecutionState.Completed),
+                ("PrivilegedAccountsChanged", ExecutionState.InProgress), ("PrivilegedAccountsChanged", ExecutionState.Completed) }, changes);
+            Dictionary<string, SecurityIndicatorResult> byName = results.GetResultIndicators(true).ToDictionary(i => i.ShortName, i => i.ExecutionResult);
+            Assert.Equal((ScriptStatus.Failed, 70), (byName["PasswordNeverExpires"].Status, byName["PasswordNeverExpires"].Score));
+            Assert.Equal(new[] { "Administrator", "svc-backup", "mmuller" },
+                byName["PasswordNeverExpires"].ResultObjects.Select(o => o.Properties["SamAccountName"].Value));
+            Assert.Equal(ScriptStatus.Failed, byName["PrivilegedAccountsChanged"].Status);
+            Assert.Equal(new[] { "asmith", "pdupont" }, byName["PrivilegedAccountsChanged"].ResultObjects
+                .Where(o => (bool)o.Properties["InAttackWindow"].Value).Select(o => o.Properties["SamAccountName"].Value));
+        }
+
+        [Theory]
+        [InlineData("throw 'boom'", true, false, true, ExecutionState.Failed, "boom")]
+        [InlineData("Write-Error 'bad'", true, false, true, ExecutionState.Failed, "bad")]
+        [InlineData("param(", true, false, true, ExecutionState.Failed, null)]
+        [InlineData("[pscustomobject]@{ Status = 'Bogus'; ResultMessage = 'odd'; ResultObjects = [pscustomobject]@{ A = 1 } }", true, false, true, ExecutionState.Completed, "odd")]
+        [InlineData("[pscustomobject]@{ Status = 'Pass' }", false, false, false, ExecutionState.Failed, null)]
+        [InlineData("[pscustomobject]@{ Status = 'Pass' }", true, true, false, ExecutionState.Failed, null)]
+        public void ScriptsThatCannotRunOrReportNoStatusEndInError(string script, bool signed, bool custom, bool optedIn, ExecutionState state, string message)
+        {
+            ResultsStore.ResultsStore results = Results(signed, custom, script);
+            int completions = 0;
+            results.ExecutionCompleted += (sender, e) => completions++;
+            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
+            handler.Initialize(ADParameters, results, new Settings(), optedIn);
+
+            handler.RunIndicators();
+
+            ResIndicator indicator = results.GetResultIndicators(true).Single();
+            Assert.Equal((state, ScriptStatus.Error), (indicator.State, indicator.ExecutionResult.Status));
+            Assert.Equal(state == ExecutionState.Completed ? 1 : (int?)null, indicator.ExecutionResult.ResultObjects?.Length);
+            Assert.Contains(message ?? string.Empty, indicator.ExecutionResult.ResultMessage);
+            Assert.Equal(1, completions);
+        }
+
+        [Fact]
+        public async Task AbortStopsTheRunningScriptAndTheWaitingOnesAndStillCompletes()
+        {
+            ResultsStore.ResultsStore results = Results(true, false, "Start-Sleep -Seconds 60", "[pscustomobject]@{ Status = 'Pass' }");
+            ManualResetEventSlim started = new ManualResetEventSlim();
+            int completions = 0;
+            results.IndicatorStateChanged += (sender, e) => started.Set();
+            results.ExecutionCompleted += (sender, e) => completions++;
+            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
+            handler.Initialize(ADParameters, results, new Settings(), true);
+
+            Task run = Task.Run(handler.RunIndicators);
+            Assert.True(started.Wait(TimeSpan.FromSeconds(30)));
+            handler.AbortRunningIndicators();
+
+            await run.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.All(results.GetResultIndicators(true), i => Assert.Equal(ExecutionState.Aborted, i.State));
+            Assert.Equal(1, completions);
+        }
+    }
+}
