@@ -32,13 +32,6 @@ namespace SecurityAssessmentTool.Tests
                 Environment.GetEnvironmentVariable("PSModulePath"));
         }
 
-        private static ResultsStore.ResultsStore Results(IndicatorsConfiguration configuration)
-        {
-            ResultsStore.ResultsStore results = new ResultsStore.ResultsStore();
-            results.Initialize(new StoreFactory(configuration).GetStore(IndicatorsADType.AD));
-            return results;
-        }
-
         // One selected AD indicator for each script, written to a temporary file.
         private static ResultsStore.ResultsStore Results(bool signed, bool custom, params string[] scripts)
         {
@@ -53,7 +46,7 @@ namespace SecurityAssessmentTool.Tests
                     ScriptPath = path, IsSigned = signed, CustomIndicator = custom
                 });
             }
-            return Results(configuration);
+            return StoresTests.Results(configuration, IndicatorsADType.AD);
         }
 
         [Fact]
@@ -61,7 +54,7 @@ namespace SecurityAssessmentTool.Tests
         {
             ConfigurationManager manager = ConfigManagerTests.Load();
             manager.LoadIndicators(out string errorMsg);
-            ResultsStore.ResultsStore results = Results(manager.GetConfiguration());
+            ResultsStore.ResultsStore results = StoresTests.Results(manager.GetConfiguration(), IndicatorsADType.AD);
             List<(string, ExecutionState)> changes = new List<(string, ExecutionState)>();
             int completions = 0;
             results.IndicatorStateChanged += (sender, e) => changes.Add((e.Indicator.ShortName, e.State));

@@ -45,7 +45,7 @@ namespace SecurityAssessmentTool.Tests
 
         private static int[] Ids(IEnumerable<Indicator> indicators) => indicators.Select(i => (int)i.UUID.ToByteArray()[0]).ToArray();
 
-        private static ResultsStore.ResultsStore Results(IndicatorsConfiguration config, IndicatorsADType type = All)
+        internal static ResultsStore.ResultsStore Results(IndicatorsConfiguration config, IndicatorsADType type = All)
         {
             ResultsStore.ResultsStore results = new ResultsStore.ResultsStore();
             results.Initialize(new StoreFactory(config).GetStore(type));
