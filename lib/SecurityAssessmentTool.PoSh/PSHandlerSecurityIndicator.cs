@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
@@ -109,15 +108,22 @@ namespace SecurityAssessmentTool.PoSh
                         }
                     }
 
+                    IAsyncResult invocation;
                     lock (runningLock)
                     {
                         if (isAborted)
                         {
                             throw new PipelineStoppedException();
                         }
+                        // Started under the lock, so an abort finds the script running and stops it.
+                        invocation = powerShell.BeginInvoke();
                         running = powerShell;
                     }
-                    Collection<PSObject> output = powerShell.Invoke();
+                    PSDataCollection<PSObject> output = powerShell.EndInvoke(invocation);
+                    if (powerShell.InvocationStateInfo.State == PSInvocationState.Stopped)
+                    {
+                        throw new PipelineStoppedException();
+                    }
                     if (output.Count == 0)
                     {
                         throw new InvalidOperationException(powerShell.Streams.Error.FirstOrDefault()?.ToString() ?? "The script returned no result.");

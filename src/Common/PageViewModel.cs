@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ModuleInjection;
 using DevExpress.Mvvm.POCO;
 using Newtonsoft.Json;
-using SecurityAssessmentTool.Common.MessageBox;
 using SecurityAssessmentTool.Common.Navigation;
 using SecurityAssessmentTool.Common.Services;
 using SecurityAssessmentTool.Common.Utils;
@@ -142,6 +141,8 @@ namespace SecurityAssessmentTool.Common
         #endregion
 
         public virtual bool CanShowAdditionalInformationMenu() { return true; }
+
+        public virtual int GetSelectedNodesCount() { return 0; }
 
         /// <summary>
         /// Method for navigation output.

@@ -1,15 +1,12 @@
-using DevExpress.Xpf.Data;
 using Solbetec;
 using SecurityAssessmentTool.ConfigManager;
 using SecurityAssessmentTool.IndicatorsStore;
 using SecurityAssessmentTool.Model;
-using SecurityAssessmentTool.Model.Store;
 using SecurityAssessmentTool.ResultsStore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using SecurityAssessmentTool.Common.Editions;
-using SecurityAssessmentTool.PublicClasses;
 using Severity = SecurityAssessmentTool.IndicatorsStore.Severity;
 
 namespace SecurityAssessmentTool.ReportSummary

@@ -139,7 +139,7 @@ namespace SecurityAssessmentTool.ReportSummary
             return FindIndicatorsBySeverity(indicators, new[] { severity });
         }
 
-        public List<ResIndicator> FindIndicatorsBySeverity(List<ResIndicator> indicators, Severity[] severities)
+        public List<ResIndicator> FindIndicatorsBySeverity(List<ResIndicator> indicators, params Severity[] severities)
         {
             // Only a Failed script status counts, whatever the State. Results are ordered by
             // descending Severity value, then by name.

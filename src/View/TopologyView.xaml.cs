@@ -17,8 +17,6 @@ using DevExpress.Xpf.Editors;
 
 using Solbetec.PSSecurityIndicatorResult;
 using System.Xml.Serialization;
-using static SecurityAssessmentTool.Model.Domain;
-using static SecurityAssessmentTool.Model.TopologyItem;
 using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Grid;
 
@@ -33,7 +31,6 @@ using DevExpress.Data;
 using DevExpress.Xpf.Grid.TreeList;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Media.Effects;
-using DevExpress.Xpf.Core.Serialization;
 
 namespace SecurityAssessmentTool.View
 {

@@ -8,6 +8,8 @@ using DevExpress.Mvvm;
 using System.Windows;
 using System.Reflection;
 using SecurityAssessmentTool.Controls;
+using MessageBoxCommon = SecurityAssessmentTool.Controls.MessageBoxCommon;
+using SecurityAssessmentTool.Common.ViewModels;
 using DevExpress.Mvvm.POCO;
 
 namespace SecurityAssessmentTool.ViewModel

@@ -12,6 +12,7 @@ using DevExpress.Mvvm.POCO;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.Common.Utils;
 using SecurityAssessmentTool.Controls;
+using MessageBoxCommon = SecurityAssessmentTool.Controls.MessageBoxCommon;
 using SecurityAssessmentTool.Helpers;
 using SecurityAssessmentTool.Model;
 using SecurityAssessmentTool.ReportSummary;
@@ -355,7 +356,7 @@ namespace SecurityAssessmentTool.ViewModel
 
         #region Overrides
 
-        protected override void OnNavigated(object sender, ModuleInjection.NavigationEventArgs e)
+        protected override void OnNavigated(object sender, DevExpress.Mvvm.ModuleInjection.NavigationEventArgs e)
         {
             Initialize();
         }

@@ -4,6 +4,7 @@ using DevExpress.Mvvm.POCO;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.Common.Navigation;
 using SecurityAssessmentTool.Controls;
+using MessageBoxCommon = SecurityAssessmentTool.Controls.MessageBoxCommon;
 using SecurityAssessmentTool.IndicatorsStore;
 using Solbetec;
 using System;

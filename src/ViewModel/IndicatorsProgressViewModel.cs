@@ -21,7 +21,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using static SecurityAssessmentTool.Controls.MessageBoxCommon;
+using SecurityAssessmentTool.Controls.MessageBoxCommon;
 
 namespace SecurityAssessmentTool.ViewModel
 {

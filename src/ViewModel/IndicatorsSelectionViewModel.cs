@@ -10,22 +10,17 @@ namespace SecurityAssessmentTool.ViewModel
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using static SecurityAssessmentTool.Abstraction.Consts;
 
     using SecurityAssessmentTool.Common;
     using Solbetec;
-    using Solbetec.PowerShellIndicators;
 
     using IndicatorsStore;
     using System.Collections.Generic;
     using System.ComponentModel;
 
     using Location = System.Drawing.Point;
-    using SecurityAssessmentTool.Common.UserPermissions;
-    using static SecurityAssessmentTool.Controls.MessageBoxCommon;
-    using SecurityAssessmentTool.Abstraction;
+    using SecurityAssessmentTool.Controls.MessageBoxCommon;
     using SecurityAssessmentTool.Common.Utils;
-    using Solbetec.Infrastructure.Logger;
 
     /// <summary>
     /// DevExpress generates a runtime subclass of this POCO view model, so the virtual properties

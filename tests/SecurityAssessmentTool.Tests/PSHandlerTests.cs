@@ -17,7 +17,7 @@ namespace SecurityAssessmentTool.Tests
 {
     public class PSHandlerTests
     {
-        private static readonly Dictionary<string, object> ADParameters = new Dictionary<string, object>
+        internal static readonly Dictionary<string, object> ADParameters = new Dictionary<string, object>
         {
             ["ForestName"] = "corp.example",
             ["DomainNames"] = new[] { "corp.example", "emea.corp.example" },
@@ -33,7 +33,7 @@ namespace SecurityAssessmentTool.Tests
         }
 
         // One selected AD indicator for each script, written to a temporary file.
-        private static ResultsStore.ResultsStore Results(bool signed, bool custom, params string[] scripts)
+        internal static ResultsStore.ResultsStore Results(bool signed, bool custom, params string[] scripts)
         {
             IndicatorsConfiguration configuration = new IndicatorsConfiguration { Categories = { new Category { ID = 1, Name = "Tests" } } };
             foreach (string script in scripts)

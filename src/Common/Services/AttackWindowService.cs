@@ -1,6 +1,5 @@
 using DevExpress.Mvvm.UI;
 using SecurityAssessmentTool.ConfigManager;
-using SecurityAssessmentTool.ConfigManager.Messages;
 using Solbetec;
 using System;
 

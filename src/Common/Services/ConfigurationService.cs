@@ -4,8 +4,6 @@ using SecurityAssessmentTool.IndicatorsStore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Solbetec.Infrastructure.Enums.Facility;
-using Solbetec.Infrastructure.Enums;
 using Solbetec;
 
 namespace SecurityAssessmentTool.Common.Services

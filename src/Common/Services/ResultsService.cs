@@ -1,7 +1,6 @@
 using DevExpress.Mvvm.UI;
 using SecurityAssessmentTool.IndicatorsStore;
 using SecurityAssessmentTool.ResultsStore;
-using SecurityAssessmentTool.Utils;
 using Solbetec;
 using System;
 using System.Collections.Generic;

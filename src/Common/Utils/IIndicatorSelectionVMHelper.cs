@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SecurityAssessmentTool.IndicatorsStore;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid;
-using SecurityAssessmentTool.ViewModel.IndicatorsSelectionViewModel;
+using static SecurityAssessmentTool.ViewModel.IndicatorsSelectionViewModel;
 
 namespace SecurityAssessmentTool.Common.Utils {
     public interface IIndicatorSelectionVMHelper {

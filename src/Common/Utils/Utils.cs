@@ -18,8 +18,8 @@ using System.Windows.Media;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using SecurityAssessmentTool.Common.Editions;
-using SecurityAssessmentTool.ViewModel.IndicatorsProgressViewModel;
-using SecurityAssessmentTool.ViewModel.IndicatorsSelectionViewModel;
+using static SecurityAssessmentTool.ViewModel.IndicatorsProgressViewModel;
+using static SecurityAssessmentTool.ViewModel.IndicatorsSelectionViewModel;
 using Solbetec;
 using SecurityAssessmentTool.ConfigManager;
 

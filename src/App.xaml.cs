@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SecurityAssessmentTool
+{
+    public partial class App : Application
+    {
+    }
+}

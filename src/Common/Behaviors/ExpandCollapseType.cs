@@ -1,0 +1,8 @@
+namespace SecurityAssessmentTool.Common.Behaviors
+{
+    public enum ExpandCollapseType
+    {
+        Expand,
+        Collapse
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace SecurityAssessmentTool.Helpers.Session
+{
+    public class IndicatorSessionFailedEventArgs : EventArgs
+    {
+        public string Error { get; set; }
+    }
+}
