@@ -11,13 +11,13 @@ namespace SecurityAssessmentTool.Controls
 {
     public partial class SummaryScoreControl : UserControl
     {
-        public static readonly DependencyProperty ScoreProperty = DependencyProperty.Register(nameof(Score), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty GradeProperty = DependencyProperty.Register(nameof(Grade), typeof(Grade), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty MainTextFontSizeProperty = DependencyProperty.Register(nameof(MainTextFontSize), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty OuterTextFontSizeProperty = DependencyProperty.Register(nameof(OuterTextFontSize), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty SummaryScoreSizeProperty = DependencyProperty.Register(nameof(SummaryScoreSize), typeof(SummaryScoreSize), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty IsMainTextScoreProperty = DependencyProperty.Register(nameof(IsMainTextScore), typeof(bool), typeof(SummaryScoreControl), new PropertyMetadata(null));
-        public static readonly DependencyProperty ShowOuterEllipseProperty = DependencyProperty.Register(nameof(ShowOuterEllipse), typeof(bool), typeof(SummaryScoreControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty ScoreProperty = DependencyProperty.Register(nameof(Score), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(default(int)));
+        public static readonly DependencyProperty GradeProperty = DependencyProperty.Register(nameof(Grade), typeof(Grade), typeof(SummaryScoreControl), new PropertyMetadata(default(Grade)));
+        public static readonly DependencyProperty MainTextFontSizeProperty = DependencyProperty.Register(nameof(MainTextFontSize), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(default(int)));
+        public static readonly DependencyProperty OuterTextFontSizeProperty = DependencyProperty.Register(nameof(OuterTextFontSize), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(default(int)));
+        public static readonly DependencyProperty SummaryScoreSizeProperty = DependencyProperty.Register(nameof(SummaryScoreSize), typeof(SummaryScoreSize), typeof(SummaryScoreControl), new PropertyMetadata(default(SummaryScoreSize)));
+        public static readonly DependencyProperty IsMainTextScoreProperty = DependencyProperty.Register(nameof(IsMainTextScore), typeof(bool), typeof(SummaryScoreControl), new PropertyMetadata(default(bool)));
+        public static readonly DependencyProperty ShowOuterEllipseProperty = DependencyProperty.Register(nameof(ShowOuterEllipse), typeof(bool), typeof(SummaryScoreControl), new PropertyMetadata(default(bool)));
         public int Score
         {
             get { return (int)GetValue(ScoreProperty); }

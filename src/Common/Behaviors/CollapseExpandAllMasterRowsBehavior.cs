@@ -22,7 +22,7 @@ namespace SecurityAssessmentTool.Common.Behaviors
         }
         
         public static readonly DependencyProperty TypeProperty = DependencyProperty.Register
-            ("Type", typeof(ExpandCollapseType), typeof(CollapseExpandAllMasterRowsBehavior), new PropertyMetadata(null));
+            ("Type", typeof(ExpandCollapseType), typeof(CollapseExpandAllMasterRowsBehavior), new PropertyMetadata(default(ExpandCollapseType)));
         public ExpandCollapseType Type
         {
             get { return (ExpandCollapseType)GetValue(TypeProperty); }

@@ -24,7 +24,7 @@ namespace SecurityAssessmentTool.Common.Behaviors
             set { SetValue(TreeListViewProperty, value); }
         }
 
-        public static readonly DependencyProperty TypeProperty = DependencyProperty.Register("Type", typeof(ExpandCollapseType), typeof(CollapseExpandAllNodesBehavior), new PropertyMetadata(null));
+        public static readonly DependencyProperty TypeProperty = DependencyProperty.Register("Type", typeof(ExpandCollapseType), typeof(CollapseExpandAllNodesBehavior), new PropertyMetadata(default(ExpandCollapseType)));
         public ExpandCollapseType Type
         {
             get { return (ExpandCollapseType)GetValue(TypeProperty); }
