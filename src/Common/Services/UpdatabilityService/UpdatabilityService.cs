@@ -22,12 +22,9 @@ namespace SecurityAssessmentTool.Common.Services.UpdatabilityService
             serverUri = new Uri(url.EndsWith("/") ? url : url + "/");
         }
 
-        public async Task PingUpdateServerAsync(CancellationToken cancellationToken)
+        public Task PingUpdateServerAsync(CancellationToken cancellationToken)
         {
-            using (var response = await client.GetAsync(new Uri(serverUri, "ping"), cancellationToken).ConfigureAwait(false))
-            {
-                response.EnsureSuccessStatusCode();
-            }
+            return GetStringAsync("ping", cancellationToken);
         }
 
         public async Task<string> GetLastPKVersionAsync(Edition edition, string currentVersionInstalled, CancellationToken cancellationToken)
