@@ -7,11 +7,6 @@ namespace SecurityAssessmentTool.Common
         /// </summary>
         public const string HeaderFolderName = "Configuration";
 
-        /// <summary>
-        /// Folder beside the executable where the assemblies for template compilation are copied.
-        /// </summary>
-        public const string TemplatesTemp = "TemplatesTemp";
-
         public const int MaxExcelRowsLength = 1048576;
         public const int MaxExcelCellStringLength = 32767;
     }

@@ -3,18 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using RazorEngine;
 using RazorEngine.Compilation;
 using RazorEngine.Compilation.ReferenceResolver;
 using Solbetec;
-using SecurityAssessmentTool.Common;
 
 namespace SecurityAssessmentTool.ReportSummary
 {
     /// <summary>
     /// Supplies the references Razor templates compile against: framework assemblies found among
-    /// those already loaded, plus required assemblies copied out of this assembly's embedded
-    /// resources.
+    /// those already loaded or in the runtime's folder, plus the required assemblies shipped beside
+    /// this one.
     /// </summary>
     public class EmbeddedReferenceResolver : IReferenceResolver
     {
@@ -47,12 +47,7 @@ namespace SecurityAssessmentTool.ReportSummary
             IEnumerable<CompilerReference> includeAssemblies = null)
         {
             var baseLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var targetFolder = Path.Combine(
-                $"{baseLocation}{Path.DirectorySeparatorChar}{SATConsts.TemplatesTemp}");
-            // Required assemblies must be on disk before their paths are yielded below. This is an
-            // iterator, so the copy runs only once enumeration starts.
-            AssemblyLoaderUtil.CopyEmbeddedResource(requiredAssemblies, targetFolder, typeof(EmbeddedReferenceResolver).Assembly, true);
-            IEnumerable<string> loadedAssemblies = GetLoadedAssemblies(includeAssemblies);
+            IEnumerable<string> loadedAssemblies = GetLoadedAssemblies(includeAssemblies).Concat(Directory.GetFiles(RuntimeEnvironment.GetRuntimeDirectory(), "*.dll"));
 
             yield return CompilerReference.From(FindLoaded(loadedAssemblies, "mscorlib.dll"));
             yield return CompilerReference.From(FindLoaded(loadedAssemblies, "System.dll"));
@@ -62,7 +57,7 @@ namespace SecurityAssessmentTool.ReportSummary
 
             foreach (String path in requiredAssemblies)
             {
-                yield return CompilerReference.From(Path.Combine(targetFolder ?? "", path));
+                yield return CompilerReference.From(Path.Combine(baseLocation, path));
             }
 
             yield return CompilerReference.From(typeof(EmbeddedReferenceResolver).Assembly);

@@ -199,7 +199,7 @@ namespace SecurityAssessmentTool.ViewModel
                             var msgShowResult = MessageBoxService.ShowConfirm("Saved successfully. Would you like to open output folder?", "Information", MessageBoxCommon.MessageBoxType.Information);
                             if (msgShowResult == MessageBoxCommon.CustomMessageResult.Yes)
                             {
-                                Process.Start(outPath);
+                                Process.Start(new ProcessStartInfo(outPath) { UseShellExecute = true });
                             }
                         });
 
@@ -534,7 +534,7 @@ namespace SecurityAssessmentTool.ViewModel
             {
                 // Opens the HTML file in whatever the shell associates with it. Failures are only
                 // logged.
-                System.Diagnostics.Process.Start(ReportHTMLFilePath);
+                System.Diagnostics.Process.Start(new ProcessStartInfo(ReportHTMLFilePath) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -90,7 +90,7 @@ namespace SecurityAssessmentTool.Common.Services
                 // JSON is written first. It rethrows on failure, so the catch below returns Error
                 // and no HTML page is written.
                 CreateAndSaveJsonReport(ReportHtmlFilePath, settings);
-                SaveHtmlReport(edition, reportName);
+                returnCode = SaveHtmlReport(edition, reportName);
                 return returnCode;
             }
             catch (Exception ex)
