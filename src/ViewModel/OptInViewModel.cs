@@ -28,7 +28,7 @@ namespace SecurityAssessmentTool.ViewModel
             set
             {
                 builtInChecked = value;
-                RaisePropertyChanged("IsChecked");
+                this.RaisePropertyChanged(d => d.BuiltInChecked);
             }
         }
 
@@ -39,7 +39,7 @@ namespace SecurityAssessmentTool.ViewModel
             set
             {
                 optInChecked = value;
-                RaisePropertyChanged("IsChecked");
+                this.RaisePropertyChanged(d => d.OptInChecked);
             }
         }
         #endregion

@@ -23,17 +23,13 @@ namespace SecurityAssessmentTool.Tests
 {
     public class AppTests
     {
-        // The services as the program's start initialises them, from the shipped configuration.
+        // The services as the program's start initialises them (App.OnStartup), from the shipped configuration.
         private static (ConfigurationService, EditionService, AttackWindowService) Start()
         {
             ConfigurationService configuration = new ConfigurationService();
-            configuration.Initialize(SATLicense.Load(Path.Combine(ConfigManagerTests.Shipped, "License.json")), new PackageVersion(new Version(1, 2, 3, 4)));
-            configuration.LoadIndicators();
-            configuration.InitStore();
             EditionService edition = new EditionService();
-            edition.Initialize(configuration.GetLicenseEdition());
             AttackWindowService attackWindow = new AttackWindowService();
-            attackWindow.Initialize(configuration.GetSettings());
+            Bootstrapper.InitializeServices(configuration, edition, attackWindow, new ConnectionService());
             return (configuration, edition, attackWindow);
         }
 
@@ -54,7 +50,7 @@ namespace SecurityAssessmentTool.Tests
             Assert.True(configuration.IsCustomIndicatorsFeatureIncluded);
             Assert.False(configuration.IsAzureCredentialsFileAllowed);
             Assert.Equal(4, configuration.GetStore().GetIndicators().Count);
-            Assert.Equal("1.2.3.4", configuration.GetPackageVersion());
+            Assert.Equal("1.0.0.0", configuration.GetPackageVersion());
             Assert.IsType<CommunityEdition>(edition.Edition);
             Assert.False(edition.Edition.ShowAttackWindow);
             Assert.Equal((30, 180), (attackWindow.GetDefaultNumOfDays(), attackWindow.GetMaxNumOfDays()));

@@ -126,7 +126,7 @@ namespace SecurityAssessmentTool.Common.Utils
             {
                 // A URL passed to Process.Start opens through the shell's default handler; any
                 // failure is logged and swallowed, so callers never see an exception from here.
-                Process.Start(new ProcessStartInfo(uri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

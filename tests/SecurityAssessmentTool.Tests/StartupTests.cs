@@ -1,0 +1,44 @@
+using DevExpress.Mvvm.ModuleInjection;
+using SecurityAssessmentTool.Common;
+using SecurityAssessmentTool.Common.Editions;
+using SecurityAssessmentTool.Common.Services;
+using SecurityAssessmentTool.ViewModel;
+using Xunit;
+
+namespace SecurityAssessmentTool.Tests
+{
+    public class StartupTests
+    {
+        [Theory]
+        [InlineData(false, false, "EULA Topology IndicatorsSelection IndicatorsProgress AssessmentReport")]
+        [InlineData(true, true, "EULA OptIn Topology AttackWindow IndicatorsSelection IndicatorsProgress AssessmentReport")]
+        public void TheTopBarHasOptInOnlyForUnsignedIndicatorsAndAttackWindowOnlyInEditionsThatShowIt(bool unsignedIndicators, bool postBreach, string steps)
+        {
+            ConfigurationService configuration = new ConfigurationService();
+            Bootstrapper.InitializeServices(configuration, new EditionService(), new AttackWindowService(), new ConnectionService());
+            if (!unsignedIndicators)
+            {
+                configuration.UnsignedScriptsNames.Clear();
+            }
+
+            Assert.Equal(steps, string.Join(" ", Bootstrapper.Steps(configuration, postBreach ? new PostBreachEdition() : new CommunityEdition())));
+        }
+
+        [Fact]
+        public void TopBarNavigationOpensThePageInContentAndMarksOnlyItsStep()
+        {
+            ModuleManager manager = ModuleManager.DefaultManager;
+            manager.Register(Regions.Content, new Module(Modules.EULA, () => new object(), null));
+            manager.Register(Regions.Content, new Module(Modules.Topology, () => new object(), null));
+            Bootstrapper.InjectSteps(new[] { PageType.EULA, PageType.Topology });
+
+            manager.Navigate(Regions.NavigationTop, Modules.EULA);
+            TopBarViewModel eula = (TopBarViewModel)manager.GetRegion(Regions.NavigationTop).SelectedViewModel;
+            manager.Navigate(Regions.NavigationTop, Modules.Topology);
+
+            Assert.Equal(Modules.Topology, manager.GetRegion(Regions.Content).SelectedKey);
+            Assert.Equal(("EULA", false), (eula.Caption, eula.Selected));
+            Assert.True(((TopBarViewModel)manager.GetRegion(Regions.NavigationTop).SelectedViewModel).Selected);
+        }
+    }
+}
