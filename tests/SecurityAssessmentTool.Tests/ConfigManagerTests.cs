@@ -12,7 +12,7 @@ namespace SecurityAssessmentTool.Tests
 {
     public class ConfigManagerTests
     {
-        internal static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.FolderName);
+        private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.FolderName);
 
         // The shipped configuration, in the order ConfigurationService loads it.
         internal static ConfigurationManager Load(string folder = null)
