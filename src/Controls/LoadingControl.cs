@@ -8,33 +8,11 @@ using System.Windows.Markup;
 
 namespace SecurityAssessmentTool.Controls
 {
-	public class LoadingControl : UserControl, IComponentConnector
+	public partial class LoadingControl : UserControl
 	{
-		private bool _contentLoaded;
-
 		public LoadingControl()
 		{
 			InitializeComponent();
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri uri = new Uri("/PurpleKnight;component/controls/loadingcontrol.xaml", UriKind.Relative);
-				Application.LoadComponent(this, uri);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			_contentLoaded = true;
 		}
 	}
 }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
 using System.Text;
+using DevExpress.Mvvm;
+using SecurityAssessmentTool.Common.Services;
+using SecurityAssessmentTool.ConfigManager;
 using Solbetec;
 
 namespace SecurityAssessmentTool.Helpers
@@ -23,6 +26,7 @@ namespace SecurityAssessmentTool.Helpers
         private string accessToken;
         private PowerShell _powershell;
         private List<string> permissionsList;
+        private readonly ISettings settings = ServiceContainer.Default.GetService<IConfigurationService>().GetSettings();
 
         #endregion
 
@@ -98,7 +102,7 @@ namespace SecurityAssessmentTool.Helpers
                     // The ".default" scope asks for the application permissions already granted on
                     // Microsoft Graph.
                     psCmdScript.AppendLine("$Scope = 'https://graph.microsoft.com/.default'");
-                    psCmdScript.AppendLine("$Url = \"https://login.microsoftonline.com/$TenantId/oauth2/v2.0/token\"");
+                    psCmdScript.AppendLine("$Url = \"" + settings.AADLoginBaseUrl + "/$TenantId/oauth2/v2.0/token\"");
                     psCmdScript.AppendLine("$Body = @{");
                     psCmdScript.AppendLine("client_id = $TenantAppId");
                     psCmdScript.AppendLine("client_secret = $TenantAppSecret");
@@ -170,7 +174,7 @@ namespace SecurityAssessmentTool.Helpers
                 psCmdScript.AppendLine("param($AccessToken)");
                 psCmdScript.AppendLine("$headers = @{");
                 psCmdScript.AppendLine("Authorization = \"Bearer $AccessToken\"}");
-                psCmdScript.AppendLine("$Url = \"https://graph.microsoft.com/v1.0/organization\"");
+                psCmdScript.AppendLine("$Url = \"" + settings.GraphBaseUrl + "/v1.0/organization\"");
                 psCmdScript.AppendLine("$res = Invoke-RestMethod -Method Get -Uri $Url -Headers $headers -ContentType \"application / json\"");
                 psCmdScript.AppendLine("return $res.value.displayName");
                 _powershell = PowerShell.Create().AddScript(psCmdScript.ToString())
@@ -222,15 +226,15 @@ namespace SecurityAssessmentTool.Helpers
                 psCmdScript.AppendLine("$filterApp = \"filter=(appid eq '$graphAppId')\"");
                 // A "$" right before the closing quote stays literal in PowerShell, so the URL
                 // carries the OData "$filter" query.
-                psCmdScript.AppendLine("$thisURL = \"https://graph.microsoft.com/v1.0/servicePrincipals/?$\" + $filterApp");
+                psCmdScript.AppendLine("$thisURL = \"" + settings.GraphBaseUrl + "/v1.0/servicePrincipals/?$\" + $filterApp");
                 psCmdScript.AppendLine("$servicePrincipalsResult = Invoke-RestMethod -Method Get -Uri $thisURL -Headers $headers -ContentType \"application/json\"");
                 psCmdScript.AppendLine("$graphdetails = $servicePrincipalsResult.value | Where-Object {$_.appId -eq $graphAppId}");
-                psCmdScript.AppendLine("$graphScopes = $graphdetails.appRoles | Select id,value | Sort -Property value");
+                psCmdScript.AppendLine("$graphScopes = $graphdetails.appRoles | Select id,value | Sort-Object -Property value");
                 psCmdScript.AppendLine("$filterTenant = \"filter=(appid eq '$TenantAppId')\"");
-                psCmdScript.AppendLine("$thisURL = \"https://graph.microsoft.com/v1.0/servicePrincipals/?$\" + $filterTenant");
+                psCmdScript.AppendLine("$thisURL = \"" + settings.GraphBaseUrl + "/v1.0/servicePrincipals/?$\" + $filterTenant");
                 psCmdScript.AppendLine("$appIDResult = Invoke-RestMethod -Method Get -Uri $thisURL -Headers $headers -ContentType \"application/json\"");
                 psCmdScript.AppendLine("$servicePrincipalID = $appIDResult.value.id");
-                psCmdScript.AppendLine("$thisURL = \"https://graph.microsoft.com/v1.0/servicePrincipals/$servicePrincipalID/appRoleAssignments\"");
+                psCmdScript.AppendLine("$thisURL = \"" + settings.GraphBaseUrl + "/v1.0/servicePrincipals/$servicePrincipalID/appRoleAssignments\"");
                 psCmdScript.AppendLine("$appIDRoleResult = Invoke-RestMethod -Method Get -Uri $thisURL -Headers $headers -ContentType \"application/json\"");
                 // "@()" plus "+=" keeps a single assignment as an array, so the loop still runs
                 // over it.
@@ -241,7 +245,7 @@ namespace SecurityAssessmentTool.Helpers
                 psCmdScript.AppendLine("$thisRole = $servicePrincipalAppRole.appRoleId");
                 // Assignments whose role id is not a Graph app role find no match and are dropped.
                 psCmdScript.AppendLine("$appRoleResults += $graphScopes | Where-Object {$_.id -eq $thisRole}}");
-                psCmdScript.AppendLine("$returnResult = $appRoleResults | Sort -Property Value | Select value");
+                psCmdScript.AppendLine("$returnResult = $appRoleResults | Sort-Object -Property Value | Select value");
                 psCmdScript.AppendLine("return $returnResult");
                 _powershell = PowerShell.Create().AddScript(psCmdScript.ToString())
                     .AddParameter("TenantAppId", tenantAppId)
