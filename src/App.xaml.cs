@@ -69,10 +69,10 @@ namespace SecurityAssessmentTool
             manager.Register(Regions.Content, new Module(Modules.EULA, EULAViewModel.Create, typeof(EULAView)));
             manager.Register(Regions.Content, new Module(Modules.OptIn, OptInViewModel.Create, typeof(OptInView)));
             manager.Register(Regions.Content, new Module(Modules.Topology, TopologyViewModel.Create, typeof(TopologyView)));
-            manager.Register(Regions.Content, new Module(Modules.AttackWindow, AttackWindowViewModel.Create, null));
-            manager.Register(Regions.Content, new Module(Modules.TestsSelection, IndicatorsSelectionViewModel.Create, null));
-            manager.Register(Regions.Content, new Module(Modules.TestProgress, IndicatorsProgressViewModel.Create, null));
-            manager.Register(Regions.Content, new Module(Modules.AssessmentReport, AssessmentReportViewModel.Create, null));
+            manager.Register(Regions.Content, new Module(Modules.AttackWindow, AttackWindowViewModel.Create, typeof(AttackWindowView)));
+            manager.Register(Regions.Content, new Module(Modules.TestsSelection, IndicatorsSelectionViewModel.Create, typeof(IndicatorsSelectionView)));
+            manager.Register(Regions.Content, new Module(Modules.TestProgress, IndicatorsProgressViewModel.Create, typeof(IndicatorsProgressView)));
+            manager.Register(Regions.Content, new Module(Modules.AssessmentReport, AssessmentReportViewModel.Create, typeof(AssessmentReportView)));
             Bootstrapper.InjectSteps(Bootstrapper.Steps(configuration, edition.Edition));
 
             MainWindow = new MainWindow();

@@ -9,30 +9,30 @@ namespace SecurityAssessmentTool.Common
     /// </summary>
     public enum IndicatorProgressStatus
     {
-        [Image("pack://application:,,,/PurpleKnight;component/Images/pending_icon.png")]
+        [Image("pack://application:,,,/Images/pending_icon.png")]
         [Display(Name = "Pending", Order = 4)]
         Pending = 0,
 
-        [Image("pack://application:,,,/PurpleKnight;component/Images/running_icon.png")]
+        [Image("pack://application:,,,/Images/running_icon.png")]
         [Display(Name = "Running", Order = 3)]
         Running = 1,
 
         /// <summary>
         /// The member name Failed and its user-facing label "IOE Found" differ.
         /// </summary>
-        [Image("pack://application:,,,/PurpleKnight;component/Images/ioe18.png")]
+        [Image("pack://application:,,,/Images/ioe18.png")]
         [Display(Name = "IOE Found", Order = 1)]
         Failed = 2,
 
-        [Image("pack://application:,,,/PurpleKnight;component/Images/failed_to_run_icon.png")]
+        [Image("pack://application:,,,/Images/failed_to_run_icon.png")]
         [Display(Name = "Failed To Run", Order = 2)]
         FailedToRun = 3,
 
-        [Image("pack://application:,,,/PurpleKnight;component/Images/success_icon.png")]
+        [Image("pack://application:,,,/Images/success_icon.png")]
         [Display(Name = "Passed", Order = 0)]
         Success = 4,
 
-        [Image("pack://application:,,,/PurpleKnight;component/Images/info-circle.png")]
+        [Image("pack://application:,,,/Images/info-circle.png")]
         [Display(Name = "Not Relevant", Order = 5)]
         NotRelevant = 5,
     }

@@ -18,7 +18,7 @@ using System.Windows.Media;
 
 namespace SecurityAssessmentTool.Controls
 {
-	public class IOCsResultsSummaryControl : UserControl, INotifyPropertyChanged, IComponentConnector
+	public partial class IOCsResultsSummaryControl : UserControl, INotifyPropertyChanged
 	{
 		public class DataPoint
 		{
@@ -81,10 +81,6 @@ namespace SecurityAssessmentTool.Controls
 		private int maxIndicatorsToDisplay = 3;
 
 		private int maxCharsPerIndicators = 70;
-
-		internal PieSeries2D series;
-
-		private bool _contentLoaded;
 
 		public List<ResIndicator> IndicatorsOfCompromise
 		{
@@ -393,37 +389,6 @@ namespace SecurityAssessmentTool.Controls
 		{
 			string severity = ((SeriesPointPresentationData)((GeometryRenderControl)sender).DataContext).SeriesPoint.Argument;
 			DisplayIndicatorsList(severity);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri uri = new Uri("/PurpleKnight;component/controls/iocsresultssummarycontrol.xaml", UriKind.Relative);
-				Application.LoadComponent(this, uri);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				((IOCsResultsSummaryControl)target).Loaded += UserControl_Loaded;
-				break;
-			case 2:
-				series = (PieSeries2D)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 	}
 }

@@ -388,6 +388,8 @@ namespace SecurityAssessmentTool.ViewModel
                 SetCustomBackgroundForAssesment();
                 //Get results and save report data
                 GetResultsAndSaveReportData();
+                // A new list, so that a view kept from an earlier scan shows the tabs filled above.
+                TabDataList = TabDataList.ToList();
 
                 Logger.TraceDebug("Initialization completed");
             }
