@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.Common.Services;
-using SecurityAssessmentTool.ConfigManager;
 using SecurityAssessmentTool.Helpers;
 using SecurityAssessmentTool.PoSh;
 using Solbetec.PSSecurityIndicatorResult;
@@ -20,13 +19,12 @@ namespace SecurityAssessmentTool.Tests
     {
         private static readonly JObject Data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "aad.json")));
 
-        // The sign-in and Graph stand-in on a free port, and the program's configuration service with the shipped settings pointed at it.
+        // The sign-in and Graph stand-in on a free port, and the configuration service as the program's start initialises it, its settings pointed at the stand-in.
         private static async Task<(WebApplication, ConfigurationService)> Start()
         {
             WebApplication server = AADServer.AADServer.Create("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "aad.json"));
             await server.StartAsync();
-            ConfigurationService configuration = new ConfigurationService();
-            configuration.Initialize(SATLicense.Load(Path.Combine(AppContext.BaseDirectory, ConfigurationManager.FolderName, "License.json")), new PackageVersion(new Version(1, 0)));
+            (ConfigurationService configuration, _, _) = AppTests.Start();
             configuration.GetSettings().AADLoginBaseUrl = configuration.GetSettings().GraphBaseUrl = server.Urls.Single();
             return (server, configuration);
         }
@@ -57,7 +55,6 @@ namespace SecurityAssessmentTool.Tests
             (WebApplication server, ConfigurationService configuration) = await Start();
             await using (server)
             {
-                configuration.LoadIndicators();
                 Dictionary<string, object> parameters = new Dictionary<string, object>(PSHandlerTests.ADParameters)
                 {
                     ["TenantId"] = (string)Data["Tenant"], ["TenantAppId"] = (string)Data["AppId"], ["TenantAppSecret"] = (string)Data["Secret"]

@@ -23,7 +23,7 @@ namespace SecurityAssessmentTool.Tests
     public class AppTests
     {
         // The services as the program's start initialises them (App.OnStartup), from the shipped configuration.
-        private static (ConfigurationService, EditionService, AttackWindowService) Start()
+        internal static (ConfigurationService, EditionService, AttackWindowService) Start()
         {
             ConfigurationService configuration = new ConfigurationService();
             EditionService edition = new EditionService();
