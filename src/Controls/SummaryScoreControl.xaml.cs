@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -9,7 +10,7 @@ using SecurityAssessmentTool.ResultsStore.Common;
 
 namespace SecurityAssessmentTool.Controls
 {
-    public partial class SummaryScoreControl : UserControl
+    public partial class SummaryScoreControl : UserControl, INotifyPropertyChanged
     {
         public static readonly DependencyProperty ScoreProperty = DependencyProperty.Register(nameof(Score), typeof(int), typeof(SummaryScoreControl), new PropertyMetadata(default(int)));
         public static readonly DependencyProperty GradeProperty = DependencyProperty.Register(nameof(Grade), typeof(Grade), typeof(SummaryScoreControl), new PropertyMetadata(default(Grade)));
@@ -77,6 +78,8 @@ namespace SecurityAssessmentTool.Controls
 
         public ObservableCollection<DataPoint> Data { get; private set; }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public SummaryScoreControl()
         {
             InitializeComponent();
@@ -105,6 +108,9 @@ namespace SecurityAssessmentTool.Controls
             // The ring takes Score once, on Loaded. No change callback is registered, so later
             // changes to Score do not reach the ring.
             InitData(Score);
+            // The texts are read again here, after the page has set IsMainTextScore, Score and Grade.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MainText)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OuterText)));
         }
 
         private void ChartControl_CustomDrawSeriesPoint(object sender, CustomDrawSeriesPointEventArgs e)

@@ -284,6 +284,25 @@ namespace SecurityAssessmentTool.ViewModel
             UpdateIndicatorsSelection(indicatorsStore, indicatorsStore.GetIndicators());
         }
 
+        /// <summary>
+        /// For the "Select all" check box: ticked, it selects all indicators; cleared, it clears the
+        /// indicators the tree shows.
+        /// </summary>
+        public void SelectAll()
+        {
+            if (AllSelectedCheckbox == true)
+            {
+                SelectAllIndicators();
+                return;
+            }
+
+            var indicatorsStore = ConfigurationService.GetStore();
+            var shownUUIDs = IndicatorsTree.SelectMany(c => c.Indicators).Select(i => i.UUID).ToList();
+            var indicatorList = indicatorsStore.GetIndicators().FindAll(i => shownUUIDs.Contains(i.UUID));
+            indicatorList.ForEach(i => i.Selected = false);
+            UpdateIndicatorsList(indicatorsStore, indicatorList);
+        }
+
         public void SelectCriticalIndicators()
         {
             var indicatorsStore = ConfigurationService.GetStore();

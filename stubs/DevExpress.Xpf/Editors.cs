@@ -121,7 +121,7 @@ namespace DevExpress.Xpf.Editors
     }
 
     /// <summary>
-    /// A read-only text of EditValue with a button that opens a popup of the content the editor creates.
+    /// A text of EditValue, read-only unless the editor makes it editable, with a button that opens a popup of the content the editor creates.
     /// </summary>
     public abstract class PopupBaseEdit : ButtonEdit, IPopupContentOwner
     {
@@ -171,7 +171,7 @@ namespace DevExpress.Xpf.Editors
     }
 
     /// <summary>
-    /// Picks EditValue from ItemsSource in a list; Left and Right go through the edit strategy.
+    /// Picks EditValue from ItemsSource in a list or takes it as typed; Left and Right go through the edit strategy.
     /// </summary>
     public class ComboBoxEdit : PopupBaseEdit
     {
@@ -189,9 +189,22 @@ namespace DevExpress.Xpf.Editors
         {
             var list = new ListBox { MinWidth = ActualWidth, MaxHeight = 300 };
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ItemsSource)) { Source = this });
-            list.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(EditValue)) { Source = this, Mode = BindingMode.TwoWay });
-            list.SelectionChanged += (s, e) => EditorPopup.IsOpen = false;
+            // A picked item becomes EditValue and the pick is cleared, so that the same item can be picked again after typing.
+            list.SelectionChanged += (s, e) =>
+            {
+                if (list.SelectedItem == null) return;
+                EditValue = list.SelectedItem;
+                list.SelectedItem = null;
+                EditorPopup.IsOpen = false;
+            };
             return list;
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            // The text is editable here, so a typed value becomes EditValue too.
+            ((TextBox)GetTemplateChild("PART_Text")).IsReadOnly = false;
         }
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
