@@ -30,20 +30,7 @@ function Get-ADForest
     param([Parameter(Position = 0)][string]$Identity, [string]$Server)
     $null = Get-Domain $Server
     if ($Identity -and $Identity -ne $script:Forest.Name -and $Identity -notin $script:Forest.Domains.DNSRoot) { throw "Cannot find an object with identity: '$Identity'." }
-    [pscustomobject]@{ Name = $script:Forest.Name; RootDomain = $script:Forest.Domains[0].DNSRoot; Domains = [string[]]$script:Forest.Domains.DNSRoot; ForestMode = $script:Forest.ForestMode }
-}
-
-function Get-ADDomain
-{
-    [CmdletBinding()]
-    param([Parameter(Position = 0)][string]$Identity, [string]$Server)
-    $domain = Get-Domain $Server
-    if ($Identity)
-    {
-        $domain = $script:Forest.Domains | Where-Object { $Identity -in $_.DNSRoot, $_.NetBIOSName, $_.DistinguishedName }
-        if (-not $domain) { throw "Cannot find an object with identity: '$Identity' under: '$($script:Forest.Domains[0].DistinguishedName)'." }
-    }
-    [pscustomobject]@{ DNSRoot = $domain.DNSRoot; NetBIOSName = $domain.NetBIOSName; DistinguishedName = $domain.DistinguishedName; DomainMode = $domain.DomainMode; Forest = $script:Forest.Name }
+    [pscustomobject]@{ Name = $script:Forest.Name; Domains = [string[]]$script:Forest.Domains.DNSRoot }
 }
 
 function Get-ADUser

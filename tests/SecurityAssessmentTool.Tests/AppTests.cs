@@ -145,20 +145,29 @@ namespace SecurityAssessmentTool.Tests
                 ["StartAttackWindow"] = attackWindow.GetStartDate(),
                 ["EndAttackWindow"] = attackWindow.GetEndDate()
             };
-            IndicatorsRunningSession session = new IndicatorsRunningSession(parameters, results.GetStoreByAdType(IndicatorsADType.AD), configuration.GetSettings(), new PSHandlerSecurityIndicator());
+            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
+            IndicatorsRunningSession session = new IndicatorsRunningSession(parameters, results.GetStoreByAdType(IndicatorsADType.AD), configuration.GetSettings(), handler);
             List<(string, ExecutionState)> changes = new List<(string, ExecutionState)>();
             int completions = 0;
             session.SessionIndicatorStateChanged += (sender, e) => changes.Add((e.Indicator.ShortName, e.State));
             session.SessionCompleted += (sender, e) => completions++;
 
+            DateTime before = DateTime.UtcNow;
+
             session.RunIndicators(configuration.IsOptInAllowed = true);
 
+            Assert.InRange(handler.StartTime, before, DateTime.UtcNow);
             Assert.Equal((IndicatorProgressState.Completed, 1, 2), (session.IndicatorProgressState, completions, session.ReportResult.CompletedCount));
             Assert.Equal(new[] { ("PasswordNeverExpires", ExecutionState.InProgress), ("PasswordNeverExpires", ExecutionState.Completed),
                 ("PrivilegedAccountsChanged", ExecutionState.InProgress), ("PrivilegedAccountsChanged", ExecutionState.Completed) }, changes);
             ReportResult total = session.ResultsStore.GetTotalResult();
             Assert.Equal((2, 1, 1), (total.TotalSelectedCount, total.IOEsCount, total.NotRelevant));
-            Assert.Equal(ScriptStatus.NotRelevant, session.ResultsStore.GetResultIndicators(true).Single(i => i.ShortName == "PrivilegedAccountsChanged").ExecutionResult.Status);
+            Dictionary<string, SecurityIndicatorResult> byName = session.ResultsStore.GetResultIndicators(true).ToDictionary(i => i.ShortName, i => i.ExecutionResult);
+            Assert.Equal((ScriptStatus.Failed, 70), (byName["PasswordNeverExpires"].Status, byName["PasswordNeverExpires"].Score));
+            Assert.Equal(new[] { "Administrator", "svc-backup", "mmuller" },
+                byName["PasswordNeverExpires"].ResultObjects.Select(o => o.Properties["SamAccountName"].Value));
+            // The shipped edition shows no attack window, so the script has no changes to look for.
+            Assert.Equal((ScriptStatus.NotRelevant, 100, 0), (byName["PrivilegedAccountsChanged"].Status, byName["PrivilegedAccountsChanged"].Score, byName["PrivilegedAccountsChanged"].ResultObjects.Length));
         }
 
         [Fact]

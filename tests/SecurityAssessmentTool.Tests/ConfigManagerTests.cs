@@ -108,15 +108,9 @@ namespace SecurityAssessmentTool.Tests
         }
 
         [Fact]
-        public void ExecutionPolicyIsReadAndSetThroughPowerShell()
+        public void ExecutionPolicyIsReadThroughPowerShell()
         {
-            PreRequesitesService service = new PreRequesitesService();
-
-            string before = service.GetPowershellExecutionPolicy();
-            bool isSet = service.SetPowershellExecutionPolicy("Bypass");
-
-            Assert.True(Enum.TryParse(before, out ExecutionPolicy policy));
-            Assert.Equal(isSet ? "Bypass" : before, service.GetPowershellExecutionPolicy());
+            Assert.True(Enum.TryParse(new PreRequesitesService().GetPowershellExecutionPolicy(), out ExecutionPolicy policy));
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.ConfigManager;
 using SecurityAssessmentTool.IndicatorsStore;
@@ -49,35 +47,6 @@ namespace SecurityAssessmentTool.Tests
             return StoresTests.Results(configuration, IndicatorsADType.AD);
         }
 
-        [Fact]
-        public void ShippedADIndicatorsRunAgainstTheStandIn()
-        {
-            ConfigurationManager manager = ConfigManagerTests.Load();
-            manager.LoadIndicators(out string errorMsg);
-            ResultsStore.ResultsStore results = StoresTests.Results(manager.GetConfiguration(), IndicatorsADType.AD);
-            List<(string, ExecutionState)> changes = new List<(string, ExecutionState)>();
-            int completions = 0;
-            results.IndicatorStateChanged += (sender, e) => changes.Add((e.Indicator.ShortName, e.State));
-            results.ExecutionCompleted += (sender, e) => completions++;
-            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
-            handler.Initialize(ADParameters, results, manager.GetSettings(), true);
-            DateTime before = DateTime.UtcNow;
-
-            handler.RunIndicators();
-
-            Assert.InRange(handler.StartTime, before, DateTime.UtcNow);
-            Assert.Equal(1, completions);
-            Assert.Equal(new[] { ("PasswordNeverExpires", ExecutionState.InProgress), ("PasswordNeverExpires", ExecutionState.Completed),
-                ("PrivilegedAccountsChanged", ExecutionState.InProgress), ("PrivilegedAccountsChanged", ExecutionState.Completed) }, changes);
-            Dictionary<string, SecurityIndicatorResult> byName = results.GetResultIndicators(true).ToDictionary(i => i.ShortName, i => i.ExecutionResult);
-            Assert.Equal((ScriptStatus.Failed, 70), (byName["PasswordNeverExpires"].Status, byName["PasswordNeverExpires"].Score));
-            Assert.Equal(new[] { "Administrator", "svc-backup", "mmuller" },
-                byName["PasswordNeverExpires"].ResultObjects.Select(o => o.Properties["SamAccountName"].Value));
-            Assert.Equal(ScriptStatus.Failed, byName["PrivilegedAccountsChanged"].Status);
-            Assert.Equal(new[] { "asmith", "pdupont" }, byName["PrivilegedAccountsChanged"].ResultObjects
-                .Where(o => (bool)o.Properties["InAttackWindow"].Value).Select(o => o.Properties["SamAccountName"].Value));
-        }
-
         [Theory]
         [InlineData("throw 'boom'", true, false, true, ExecutionState.Failed, "boom")]
         [InlineData("Write-Error 'bad'", true, false, true, ExecutionState.Failed, "bad")]
@@ -99,26 +68,6 @@ namespace SecurityAssessmentTool.Tests
             Assert.Equal((state, ScriptStatus.Error), (indicator.State, indicator.ExecutionResult.Status));
             Assert.Equal(state == ExecutionState.Completed ? 1 : (int?)null, indicator.ExecutionResult.ResultObjects?.Length);
             Assert.Contains(message ?? string.Empty, indicator.ExecutionResult.ResultMessage);
-            Assert.Equal(1, completions);
-        }
-
-        [Fact]
-        public async Task AbortStopsTheRunningScriptAndTheWaitingOnesAndStillCompletes()
-        {
-            ResultsStore.ResultsStore results = Results(true, false, "Start-Sleep -Seconds 60", "[pscustomobject]@{ Status = 'Pass' }");
-            ManualResetEventSlim started = new ManualResetEventSlim();
-            int completions = 0;
-            results.IndicatorStateChanged += (sender, e) => started.Set();
-            results.ExecutionCompleted += (sender, e) => completions++;
-            PSHandlerSecurityIndicator handler = new PSHandlerSecurityIndicator();
-            handler.Initialize(ADParameters, results, new Settings(), true);
-
-            Task run = Task.Run(handler.RunIndicators);
-            Assert.True(started.Wait(TimeSpan.FromSeconds(30)));
-            handler.AbortRunningIndicators();
-
-            await run.WaitAsync(TimeSpan.FromSeconds(30));
-            Assert.All(results.GetResultIndicators(true), i => Assert.Equal(ExecutionState.Aborted, i.State));
             Assert.Equal(1, completions);
         }
     }

@@ -1,7 +1,10 @@
+using System;
+using System.Threading;
 using DevExpress.Mvvm.ModuleInjection;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.Common.Editions;
 using SecurityAssessmentTool.Common.Services;
+using SecurityAssessmentTool.Resources;
 using SecurityAssessmentTool.ViewModel;
 using Xunit;
 
@@ -39,6 +42,30 @@ namespace SecurityAssessmentTool.Tests
             Assert.Equal(Modules.Topology, manager.GetRegion(Regions.Content).SelectedKey);
             Assert.Equal(("EULA", false), (eula.Caption, eula.Selected));
             Assert.True(((TopBarViewModel)manager.GetRegion(Regions.NavigationTop).SelectedViewModel).Selected);
+        }
+
+        [Fact]
+        public void ASecondInstanceIsRefusedWhileTheFirstRunsAndAllowedOnceItHasEnded()
+        {
+            // The first instance holds its mutex on a thread of its own, which ends as the first app would.
+            ManualResetEventSlim started = new ManualResetEventSlim(), end = new ManualResetEventSlim();
+            bool firstRuns = false;
+            Thread first = new Thread(() =>
+            {
+                firstRuns = new SingleInstanceService().IsSingleRunningInstance();
+                started.Set();
+                end.Wait();
+            });
+            first.Start();
+            Assert.True(started.Wait(TimeSpan.FromSeconds(30)) && firstRuns);
+
+            SingleInstanceService second = new SingleInstanceService();
+            Assert.False(second.IsSingleRunningInstance());
+            Assert.Equal(("Error", UserMessages.SingleInstanceErrorMessage), (second.ErrorHeader, second.ErrorMessage));
+
+            end.Set();
+            first.Join();
+            Assert.True(new SingleInstanceService().IsSingleRunningInstance());
         }
     }
 }

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
-using System.Threading;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.IndicatorsStore;
 using SecurityAssessmentTool.ResultsStore;
 using SecurityAssessmentTool.ResultsStore.Common;
-using Solbetec.Helpers;
 using Solbetec.PSSecurityIndicatorResult;
 using Xunit;
 using static SecurityAssessmentTool.Common.IndicatorsADType;
@@ -183,27 +181,6 @@ namespace SecurityAssessmentTool.Tests
             aad.AddResultStore(Results(config, Hybrid));
             Assert.Equal(new[] { 3, 4, 5 }, Ids(aad.GetResultIndicators(true)));
             Assert.Equal(3, aad.GetResultCategories(true).Single().TotalSelectedCount);
-        }
-
-        [Fact]
-        public void SecondRunningInstanceTimesOut()
-        {
-            Guid id = Guid.NewGuid();
-            Exception second = null;
-            // A mutex is re-entrant on its own thread, so the second holder runs on a thread of its own.
-            Action holdAgain = () =>
-            {
-                Thread thread = new Thread(() => second = Record.Exception(() => new RunningInstance(100, id).Dispose()));
-                thread.Start();
-                thread.Join();
-            };
-            using (new RunningInstance(100, id))
-            {
-                holdAgain();
-                Assert.IsType<TimeoutException>(second);
-            }
-            holdAgain();
-            Assert.Null(second);
         }
     }
 }
