@@ -190,7 +190,10 @@ namespace SecurityAssessmentTool.Controls
         private void GetData()
         {
             // Enum.GetValues yields every severity, including those with no results. Each one
-            // therefore gets a data point, possibly zero, and an entry in both text dictionaries.
+            // therefore gets a data point, possibly zero, and an entry in both text dictionaries,
+            // which are emptied first so that a later load replaces the texts of an earlier one.
+            indicatorsPerSeverity?.Clear();
+            numOfResultsPerSeverity?.Clear();
             foreach (var severity in Enum.GetValues(typeof(SecurityAssessmentTool.IndicatorsStore.Severity)))
             {
                 List<ResIndicator> indicatorsPerSeverity = CustomIndicators.FindAll(i => i.Severity == (Severity)severity);
@@ -313,8 +316,8 @@ namespace SecurityAssessmentTool.Controls
         /// </summary>
         private void SetIndicatorsPerSeverity(string severity, List<ResIndicator> indicators)
         {
-            // Both dictionaries are created once and never cleared. GetData adds one entry per
-            // severity to each.
+            // Both dictionaries are created once and emptied by GetData, which then adds one
+            // entry per severity to each.
             if (indicatorsPerSeverity == null)
             {
                 indicatorsPerSeverity = new Dictionary<string, string>();
@@ -361,8 +364,6 @@ namespace SecurityAssessmentTool.Controls
                 // indicators found".
                 string numResultsPerSeverity = (numOfIndicators == 1) ? $"{numOfIndicators} {severity} indicator found" : $"{numOfIndicators} {severity} indicators found";
                 
-                // Dictionary.Add throws if this severity is already stored, as when Loaded fires
-                // again. The catch logs it and the earlier text stays.
                 this.numOfResultsPerSeverity.Add(severity, numResultsPerSeverity);
                 this.indicatorsPerSeverity.Add(severity, indicatorsPerSeverityBuilder.ToString());
             }

@@ -242,6 +242,8 @@ namespace SecurityAssessmentTool.Controls
 
 		private void GetData()
 		{
+			indicatorsPerSeverity?.Clear();
+			numOfResultsPerSeverity?.Clear();
 			foreach (object value in Enum.GetValues(typeof(Severity)))
 			{
 				object severity = value;

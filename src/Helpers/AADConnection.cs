@@ -148,6 +148,11 @@ namespace SecurityAssessmentTool.Helpers
                     isConnected = false;
                     return isConnected;
                 }
+                finally
+                {
+                    // Releases the PowerShell instance of the last query, on every path.
+                    _powershell?.Dispose();
+                }
             }
             return isConnected;
         }
@@ -177,6 +182,7 @@ namespace SecurityAssessmentTool.Helpers
                 psCmdScript.AppendLine("$Url = \"" + settings.GraphBaseUrl + "/v1.0/organization\"");
                 psCmdScript.AppendLine("$res = Invoke-RestMethod -Method Get -Uri $Url -Headers $headers -ContentType \"application / json\"");
                 psCmdScript.AppendLine("return $res.value.displayName");
+                _powershell?.Dispose();
                 _powershell = PowerShell.Create().AddScript(psCmdScript.ToString())
                     .AddParameter("AccessToken", accessToken);
                 Collection<PSObject> values = _powershell.Invoke();
@@ -247,6 +253,7 @@ namespace SecurityAssessmentTool.Helpers
                 psCmdScript.AppendLine("$appRoleResults += $graphScopes | Where-Object {$_.id -eq $thisRole}}");
                 psCmdScript.AppendLine("$returnResult = $appRoleResults | Sort-Object -Property Value | Select value");
                 psCmdScript.AppendLine("return $returnResult");
+                _powershell?.Dispose();
                 _powershell = PowerShell.Create().AddScript(psCmdScript.ToString())
                     .AddParameter("TenantAppId", tenantAppId)
                     .AddParameter("AccessToken", accessToken);

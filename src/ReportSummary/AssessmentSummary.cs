@@ -39,7 +39,7 @@ namespace SecurityAssessmentTool.ReportSummary
                 for (int i = 0; i < adReportData.Select(x => x.SelectedDomains.Count).FirstOrDefault(); i++)
                 {
                     header.Add(new Cell { Value = $"Domain name #{i + 1}" });
-                    row.Add(new Cell { Value = model.ReportDataList.FirstOrDefault().SelectedDomains[i] });
+                    row.Add(new Cell { Value = adReportData.FirstOrDefault().SelectedDomains[i] });
                 }
             }
             

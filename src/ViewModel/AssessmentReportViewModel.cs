@@ -255,7 +255,7 @@ namespace SecurityAssessmentTool.ViewModel
 
         /// <summary>
         /// This method appends to lists that Initialize creates fresh. If it is called before
-        /// Initialize, the null lists throw, and the exception is only logged.
+        /// Initialize, the null lists throw, and the exception is logged and rethrown.
         /// </summary>
         public void GetResultsAndSaveReportData()
         {
@@ -336,9 +336,9 @@ namespace SecurityAssessmentTool.ViewModel
             }
             catch (Exception ex)
             {
-                // The error is logged and not shown here, so Initialize continues as if it had
-                // succeeded.
+                // Logged here and rethrown, so Initialize shows the error to the user.
                 Logger.TraceError("Failed to initialize summary screen: ", ex);
+                throw;
             }
         }
 
@@ -467,19 +467,23 @@ namespace SecurityAssessmentTool.ViewModel
                             status.Add(ReportAction.CsvCreation, ReturnCode.Error);
                         }
 
-                        var excelReport = new ExcelReport(ReportWriterHelper.ConvertToExcelName(HTMLCreationService.ReportHtmlFilePath));
-                        saveReportRes = excelReport.Generate(workbook);
-                        status.Add(ReportAction.ExcelCreation, saveReportRes);
-                        // If the Excel file fails, CSV files are written next to the HTML report
-                        // from the same workbook, and the partial Excel output is then deleted.
-                        if (status[ReportAction.ExcelCreation] != ReturnCode.Success)
+                        // Without worksheets neither file is written.
+                        if (!status.ContainsKey(ReportAction.ExcelCreation))
                         {
-                            var prefixName = Path.GetFileNameWithoutExtension(Path.GetFileName(HTMLCreationService.ReportHtmlFilePath));
+                            var excelReport = new ExcelReport(ReportWriterHelper.ConvertToExcelName(HTMLCreationService.ReportHtmlFilePath));
+                            saveReportRes = excelReport.Generate(workbook);
+                            status.Add(ReportAction.ExcelCreation, saveReportRes);
+                            // If the Excel file fails, CSV files are written next to the HTML report
+                            // from the same workbook, and the partial Excel output is then deleted.
+                            if (status[ReportAction.ExcelCreation] != ReturnCode.Success)
+                            {
+                                var prefixName = Path.GetFileNameWithoutExtension(Path.GetFileName(HTMLCreationService.ReportHtmlFilePath));
 
-                            var csvFilesReport = new CsvFilesReport(prefixName, Path.GetDirectoryName(HTMLCreationService.ReportHtmlFilePath));
-                            saveReportRes = csvFilesReport.Generate(workbook);
-                            status.Add(ReportAction.CsvCreation, saveReportRes);
-                            excelReport.Delete();
+                                var csvFilesReport = new CsvFilesReport(prefixName, Path.GetDirectoryName(HTMLCreationService.ReportHtmlFilePath));
+                                saveReportRes = csvFilesReport.Generate(workbook);
+                                status.Add(ReportAction.CsvCreation, saveReportRes);
+                                excelReport.Delete();
+                            }
                         }
                     }
                     if (status[ReportAction.HtmlCreation] == ReturnCode.Success)

@@ -36,13 +36,17 @@ namespace SecurityAssessmentTool.ViewModel
             set
             {
                 selectedVm = value;
-                // A null page leaves the previous button visibility unchanged.
+                // A null page hides every button.
                 if (value != null)
                 {
                     NextVisible = selectedVm is INavigationSupportNext;
                     BackVisible = selectedVm is INavigationSupportPrevious;
                     FinishVisible = selectedVm is INavigationSupportFinish;
                     RunTestsVisible = selectedVm is INavigationSupportRunTests;
+                }
+                else
+                {
+                    NextVisible = BackVisible = FinishVisible = RunTestsVisible = false;
                 }
             }
         }

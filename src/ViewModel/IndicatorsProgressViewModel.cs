@@ -304,13 +304,12 @@ namespace SecurityAssessmentTool.ViewModel
                 TotalCount = 0;
                 indicatorsRunningSessionsList = new List<IndicatorsRunningSession>();
 
-                // Items is built from the configured store's selected categories and indicators on
-                // a worker thread, while the sessions below are started without waiting for it.
-                Task.Run(
-                    () => Items = helper.BuildDataItems(
-                        ResultsService.GetStoreByAdType(ConnectionService.GetConfiguredAdType()).GetResultCategories(true), 
-                        ResultsService.GetStoreByAdType(ConnectionService.GetConfiguredAdType()).GetResultIndicators(true)
-                    ));
+                // Items is built from the configured store's selected categories and indicators
+                // before the sessions below are started, since their state changes update it.
+                Items = helper.BuildDataItems(
+                    ResultsService.GetStoreByAdType(ConnectionService.GetConfiguredAdType()).GetResultCategories(true), 
+                    ResultsService.GetStoreByAdType(ConnectionService.GetConfiguredAdType()).GetResultIndicators(true)
+                );
 
                 StatusText = "Running";
                 IndicatorProgressState = IndicatorProgressState.None;

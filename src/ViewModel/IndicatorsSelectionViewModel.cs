@@ -232,6 +232,11 @@ namespace SecurityAssessmentTool.ViewModel
             UpdateFilteredSelection();
             var store = ConfigurationService.GetStore();
             var indicatorList = store.GetIndicators();
+            // Custom indicators stay out when opt-in is not allowed, as in Initialize.
+            if (!ConfigurationService.IsOptInAllowed)
+            {
+                indicatorList = FilterOutCustomIndicators(indicatorList);
+            }
             // An empty result leaves the previous tree and counts in place. For example, choosing
             // Custom with no custom indicators keeps showing the last list.
             if (indicatorList.Count > 0)
@@ -270,6 +275,10 @@ namespace SecurityAssessmentTool.ViewModel
             var store = ConfigurationService.GetStore();
             var indicatorList = store.GetIndicators();
             indicatorList = FilterOutSolbetecIndicators(indicatorList);
+            if (!ConfigurationService.IsOptInAllowed)
+            {
+                indicatorList = FilterOutCustomIndicators(indicatorList);
+            }
             if (indicatorList.Count > 0)
             {
                 UpdateIndicatorsList(store, indicatorList);
@@ -279,9 +288,9 @@ namespace SecurityAssessmentTool.ViewModel
         public void SelectAllIndicators()
         {
             var indicatorsStore = ConfigurationService.GetStore();
-            // This uses the store's full list, so the rebuilt tree ignores any search or filter in
-            // effect and includes custom indicators even where Initialize removed them.
-            UpdateIndicatorsSelection(indicatorsStore, indicatorsStore.GetIndicators());
+            // Only the indicators the tree shows, so the filter in effect stays and custom
+            // indicators that Initialize removed stay out.
+            UpdateIndicatorsSelection(indicatorsStore, GetShownIndicators(indicatorsStore));
         }
 
         /// <summary>
@@ -297,8 +306,7 @@ namespace SecurityAssessmentTool.ViewModel
             }
 
             var indicatorsStore = ConfigurationService.GetStore();
-            var shownUUIDs = IndicatorsTree.SelectMany(c => c.Indicators).Select(i => i.UUID).ToList();
-            var indicatorList = indicatorsStore.GetIndicators().FindAll(i => shownUUIDs.Contains(i.UUID));
+            var indicatorList = GetShownIndicators(indicatorsStore);
             indicatorList.ForEach(i => i.Selected = false);
             UpdateIndicatorsList(indicatorsStore, indicatorList);
         }
@@ -306,7 +314,7 @@ namespace SecurityAssessmentTool.ViewModel
         public void SelectCriticalIndicators()
         {
             var indicatorsStore = ConfigurationService.GetStore();
-            UpdateIndicatorsSelection(indicatorsStore, indicatorsStore.GetIndicators(), Severity.Critical);
+            UpdateIndicatorsSelection(indicatorsStore, GetShownIndicators(indicatorsStore), Severity.Critical);
         }
 
         /// <summary>
@@ -442,6 +450,15 @@ namespace SecurityAssessmentTool.ViewModel
             // null rather than 0, and that null is what GetNestedCheckboxValue receives.
             AllSelectedCheckbox = NestedCheckboxUtil.GetNestedCheckboxValue(nestedWeight, IndicatorsTree.Count());
             CurrentNode = IndicatorsTree.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The store's indicators that the tree shows.
+        /// </summary>
+        private List<Indicator> GetShownIndicators(IIndicatorsStore indicatorsStore)
+        {
+            var shownUUIDs = IndicatorsTree.SelectMany(c => c.Indicators).Select(i => i.UUID).ToList();
+            return indicatorsStore.GetIndicators().FindAll(i => shownUUIDs.Contains(i.UUID));
         }
 
         private void UpdateIndicatorsSelection(IIndicatorsStore indicatorsStore, List<Indicator> indicatorList, Severity? severity = null)

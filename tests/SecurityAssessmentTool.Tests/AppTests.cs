@@ -79,6 +79,7 @@ namespace SecurityAssessmentTool.Tests
         [InlineData(PageType.EULA, true, false, "OptIn", null)]
         [InlineData(PageType.Topology, false, false, "IndicatorsSelection", "EULA")]
         [InlineData(PageType.Topology, true, true, "AttackWindow", "OptIn")]
+        [InlineData(PageType.Topology, true, false, "IndicatorsSelection", "OptIn")]
         [InlineData(PageType.IndicatorsSelection, false, false, "IndicatorsProgress", "Topology")]
         [InlineData(PageType.IndicatorsSelection, false, true, "IndicatorsProgress", "AttackWindow")]
         [InlineData(PageType.AssessmentReport, false, false, null, "IndicatorsProgress")]
@@ -168,6 +169,9 @@ namespace SecurityAssessmentTool.Tests
                 byName["PasswordNeverExpires"].ResultObjects.Select(o => o.Properties["SamAccountName"].Value));
             // The shipped edition shows no attack window, so the script has no changes to look for.
             Assert.Equal((ScriptStatus.NotRelevant, 100, 0), (byName["PrivilegedAccountsChanged"].Status, byName["PrivilegedAccountsChanged"].Score, byName["PrivilegedAccountsChanged"].ResultObjects.Length));
+            // The progress page's rows, as IndicatorsProgressViewModel.Initialize builds them from the store.
+            Assert.Equal(new IndicatorProgressStatus?[] { IndicatorProgressStatus.Failed, IndicatorProgressStatus.NotRelevant }, new IndicatorProgressVmHelper().BuildDataItems(
+                session.ResultsStore.GetResultCategories(true), session.ResultsStore.GetResultIndicators(true)).SelectMany(c => c.Indicators).Select(i => i.State));
         }
 
         [Fact]

@@ -18,6 +18,7 @@ using SecurityAssessmentTool.Model;
 using SecurityAssessmentTool.PoSh;
 using SecurityAssessmentTool.ReportSummary;
 using SecurityAssessmentTool.ReportSummary.Excel;
+using SecurityAssessmentTool.Resources;
 using SecurityAssessmentTool.ResultsStore;
 using SecurityAssessmentTool.ResultsStore.Common;
 using Solbetec.PSSecurityIndicatorResult;
@@ -165,6 +166,9 @@ namespace SecurityAssessmentTool.Tests
             {
                 Assert.Contains(expected, text);
             }
+
+            // With no report written there is no model for the template: an internal error, not an exception.
+            Assert.Equal((ReturnCode.Error, ErrorMessages.InternalError), (new HTMLSATFinalReportWriterService().SaveAsPdf(pdf, out errorMsg), errorMsg));
         }
 
         [Theory]
@@ -213,6 +217,20 @@ namespace SecurityAssessmentTool.Tests
             {
                 Assert.Equal(("Yes", "No", "No"), (first[3], results.Data[2][3].Value, first[17]));
             }
+        }
+
+        // The report's list can start with the Azure AD entry (its standard list before AD's custom one): the domains are still AD's.
+        [Fact]
+        public void SummaryTakesTheDomainsFromTheADEntryWhereverItIsInTheList()
+        {
+            ReportModel model = Report(new CommunityEdition()).Model;
+            ReportData aad = new ReportData(IndicatorsADType.AAD, model.ReportDataList[0].ResultsStore, false) { TenantName = "contoso" };
+            aad.Initialize();
+            model.ReportDataList.Insert(0, aad);
+            AssessmentSummary summary = new AssessmentSummary(model);
+
+            Assert.Equal(new[] { "ForestName", "Number of domains", "Domain name #1", "Domain name #2", "AAD Tenant Name" }, summary.Data[0].Take(5).Select(c => c.Value));
+            Assert.Equal(new[] { "corp.example", "2", "corp.example", "emea.corp.example", "contoso" }, summary.Data[1].Take(5).Select(c => c.Value));
         }
     }
 }

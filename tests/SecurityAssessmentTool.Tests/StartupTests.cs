@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Threading;
 using DevExpress.Mvvm.ModuleInjection;
+using DevExpress.Mvvm.POCO;
 using SecurityAssessmentTool.Common;
 using SecurityAssessmentTool.Common.Editions;
 using SecurityAssessmentTool.Common.Services;
@@ -42,6 +45,23 @@ namespace SecurityAssessmentTool.Tests
             Assert.Equal(Modules.Topology, manager.GetRegion(Regions.Content).SelectedKey);
             Assert.Equal(("EULA", false), (eula.Caption, eula.Selected));
             Assert.True(((TopBarViewModel)manager.GetRegion(Regions.NavigationTop).SelectedViewModel).Selected);
+        }
+
+        [Fact]
+        public void TheFooterFollowsTheShownPageAndTheOptInPageNotifiesItsChoices()
+        {
+            FooterViewModel footer = ViewModelSource.Create(() => new FooterViewModel());
+
+            OptInViewModel optIn = OptInViewModel.Create();
+            footer.SelectedViewModel = optIn;
+            Assert.Equal((true, true, false, false), (footer.CanNext(), footer.CanBack(), footer.CanRunTests(), footer.CanFinish()));
+            // The page's check boxes are bound to its choices by name.
+            List<string> changed = new List<string>();
+            ((INotifyPropertyChanged)optIn).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            (optIn.BuiltInChecked, optIn.OptInChecked) = (true, true);
+            Assert.Equal(new[] { "BuiltInChecked", "OptInChecked" }, changed);
+            footer.SelectedViewModel = null;
+            Assert.Equal((false, false, false, false), (footer.CanNext(), footer.CanBack(), footer.CanRunTests(), footer.CanFinish()));
         }
 
         [Fact]

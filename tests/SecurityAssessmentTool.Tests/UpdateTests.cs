@@ -60,7 +60,7 @@ namespace SecurityAssessmentTool.Tests
             await Assert.ThrowsAsync<HttpRequestException>(() => new UpdatabilityService(url).PingUpdateServerAsync(CancellationToken.None));
         }
 
-        // Compared as strings for "last version" and as System.Version for "newer".
+        // Compared as System.Version, missing parts taken as zero.
         [Theory]
         [InlineData(null, "1.0.0.0", false, false)]
         [InlineData("2.10", "2.9", false, true)]

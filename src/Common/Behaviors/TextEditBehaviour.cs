@@ -15,6 +15,12 @@ namespace SecurityAssessmentTool.Common.Behaviors
             AssociatedObject.LostFocus += LostFocusEventHandler;
         }
 
+        protected override void OnDetaching()
+        {
+            AssociatedObject.LostFocus -= LostFocusEventHandler;
+            base.OnDetaching();
+        }
+
         private void LostFocusEventHandler(object sender, RoutedEventArgs e)
         {
             var dataContext = ((TextEditBase)sender).DataContext;

@@ -11,13 +11,15 @@ namespace SecurityAssessmentTool.Common.Services
     public class FooterControlService : ViewServiceBase, IFooterControlService
     {
         /// <summary>
-        /// Does nothing until a view template is set, and runs again on every Loaded event of the
-        /// associated element, so reloading the view re-fills the footer slot.
+        /// Does nothing until a view template is set or while the footer slot is absent, and runs
+        /// again on every Loaded event of the associated element, so reloading the view re-fills
+        /// the footer slot.
         /// </summary>
         public void Create()
         {
             if (ViewTemplate == null) return;
             ContentControl container = GetContainer();
+            if (container == null) return;
 
             container.ContentTemplate = ViewTemplate;
             // Content and DataContext both take the view's DataContext so the template binds to
@@ -28,7 +30,7 @@ namespace SecurityAssessmentTool.Common.Services
 
         public void Unload()
         {
-            // The footer slot may be absent, so this is the only path that checks for null.
+            // The footer slot may be absent, so this checks for null as Create does.
             ContentControl container = GetContainer();
             if (container != null)
             {

@@ -102,8 +102,17 @@ namespace SecurityAssessmentTool.Common.Services
 
         public ReturnCode SaveAsPdf(string filePath, out string errorMsg)
         {
-            // Parses from the current Model, so WriteReport must have run first.
-            parsedHtmlTemplate = GetParsedTemplate();
+            // Parses from the current Model, so WriteReport must have run first. A template that
+            // cannot be parsed is an internal error.
+            try
+            {
+                parsedHtmlTemplate = GetParsedTemplate();
+            }
+            catch (Exception)
+            {
+                errorMsg = ErrorMessages.InternalError;
+                return ReturnCode.Error;
+            }
             return SaveAsPdf(filePath, parsedHtmlTemplate, out errorMsg);
         }
 

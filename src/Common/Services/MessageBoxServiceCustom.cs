@@ -204,11 +204,16 @@ namespace SecurityAssessmentTool.Common.Services
 
         private void MessageBox_Closed(object sender, EventArgs e)
         {
-            // Handlers are detached and the field cleared before notifying. That way a
-            // MessageBoxClosed subscriber can call Show and get a fresh box.
-            MessageBox.Closed -= MessageBox_Closed;
-            MessageBox.ButtonClicked -= MessageBox_ButtonClicked;
-            MessageBox = null;
+            // The closed box's handlers are detached, and the field cleared when it holds that
+            // box, before notifying. That way a MessageBoxClosed subscriber can call Show and get
+            // a fresh box, and a newer box that is still open keeps its events.
+            S_MessageBox closedBox = (S_MessageBox)sender;
+            closedBox.Closed -= MessageBox_Closed;
+            closedBox.ButtonClicked -= MessageBox_ButtonClicked;
+            if (MessageBox == closedBox)
+            {
+                MessageBox = null;
+            }
             NotifyOnMessageBoxClosed(e);
         }
 

@@ -73,9 +73,8 @@ namespace SecurityAssessmentTool.Common.Utils
 
             bool showAttackWindow = edition != null && edition.ShowAttackWindow;
             // Going back skips one page from IndicatorsSelection when the attack window is hidden,
-            // and from Topology when the attack window is hidden or there are no custom
-            // indicators.
-            if ((type == PageType.IndicatorsSelection && !showAttackWindow) || (type == PageType.Topology && (!showAttackWindow || !hasCustomIndicators)))
+            // and from Topology when there are no custom indicators, as going forward does.
+            if ((type == PageType.IndicatorsSelection && !showAttackWindow) || (type == PageType.Topology && !hasCustomIndicators))
             {
                 moduleName = type - 2;
             }
@@ -270,16 +269,16 @@ namespace SecurityAssessmentTool.Common.Utils
                     continue;
                 }
 
-                // The counts come from the category, not from the indicator list. Only the
-                // execution state is passed, so a Completed indicator takes the default
-                // ScriptStatus.Error and maps to FailedToRun.
+                // The counts come from the category, not from the indicator list. A Completed
+                // indicator with no execution result takes ScriptStatus.Error and maps to
+                // FailedToRun.
                 result.Add(new IndicatorProgressItem()
                 {
                     ID = category.ID,
                     Name = category.Name,
                     TotalCnt = category.TotalSelectedCount,
                     CompletedCnt = category.CompletedCount,
-                    Indicators = new List<IndicatorProgressSubItem>(ind.Select(sb => new IndicatorProgressSubItem() { UUID = sb.UUID, Name = sb.Name, State = GetStatus(sb.State) }))
+                    Indicators = new List<IndicatorProgressSubItem>(ind.Select(sb => new IndicatorProgressSubItem() { UUID = sb.UUID, Name = sb.Name, State = GetStatus(sb.State, sb.ExecutionResult?.Status ?? ScriptStatus.Error) }))
                 });
             }
 

@@ -43,10 +43,10 @@ namespace SecurityAssessmentTool.Common.ViewModels
         private CancellationTokenSource cts;
 
         /// <summary>
-        /// This is a plain string comparison, so "2.2" and "2.2.0" do not count as the same version
-        /// here.
+        /// Compared as System.Version with missing parts taken as zero, so "2.2" and "2.2.0" count
+        /// as the same version.
         /// </summary>
-        public bool IsRunnningLastVersion => PKLastVersion != null && CurrentVersion != null && CurrentVersion == PKLastVersion;
+        public bool IsRunnningLastVersion => PKLastVersion != null && CurrentVersion != null && FullVersion(CurrentVersion) == FullVersion(PKLastVersion);
 
 
 
@@ -164,6 +164,9 @@ namespace SecurityAssessmentTool.Common.ViewModels
                 catch (Exception exception)
                 {
                     Logger.TraceError(exception);
+                    // A version that failed the check, such as one that does not parse, is not
+                    // kept for the next check.
+                    PKLastVersion = null;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         MessageBoxService.MessageBoxClosed += MessageBoxService_MessageBoxClosed;
@@ -194,14 +197,19 @@ namespace SecurityAssessmentTool.Common.ViewModels
         }
 
         /// <summary>
-        /// Version("2.2.1") &gt; Version("2.2") is true, because the missing build part sorts
-        /// lower.
+        /// "2.2.1" is newer than "2.2", whose missing build part counts as zero.
         /// </summary>
         private bool IsNewer(string pKLastVersion, string currentVersion)
         {
-            Version cloudVersion = new Version(pKLastVersion);
-            Version localVersion = new Version(currentVersion);
+            Version cloudVersion = FullVersion(pKLastVersion);
+            Version localVersion = FullVersion(currentVersion);
             return (cloudVersion > localVersion);
+        }
+
+        private static Version FullVersion(string version)
+        {
+            Version parsed = new Version(version);
+            return new Version(parsed.Major, parsed.Minor, Math.Max(parsed.Build, 0), Math.Max(parsed.Revision, 0));
         }
 
         private void NewerVersionFoundShowMessage()
