@@ -70,7 +70,7 @@ namespace SecurityAssessmentTool.ReportSummary
         /// Rebuilt on each access, so templates that read it several times redo the work.
         /// </summary>
         public List<AppendixModel> Appendices => modelGenerationHelper.InitAppendcies(reportDirectory, evaluatedIndicators, settings, edition);
-        public List<ANSSIModelForHTML> ANSIIAppendix => modelGenerationHelper.InitANSSIAppendix(GeneralConfig, indicators).Select(a => new ANSSIModelForHTML(a)).ToList();
+        public List<ANSSIModelForHTML> ANSSIAppendix => modelGenerationHelper.InitANSSIAppendix(GeneralConfig, indicators).Select(a => new ANSSIModelForHTML(a)).ToList();
 
         public List<Guid> CriticalFailedIndicators => modelGenerationHelper.FindIndicatorsBySeverity(evaluatedIndicators, Severity.Critical).Select(i => i.UUID).ToList();
         /// <summary>

@@ -220,7 +220,7 @@ namespace SecurityAssessmentTool.ReportSummary
         /// Sort key: failed, then passed, failed to run, aborted. Anything else gets -1 and sorts
         /// first.
         /// </summary>
-        private int ANSSIResultionOrderIndex(ResIndicator indicator)
+        private int ANSSIResultOrderIndex(ResIndicator indicator)
         {
             if (indicator.IsFailed)
             {
@@ -246,7 +246,7 @@ namespace SecurityAssessmentTool.ReportSummary
             result.ForEach(level =>
             {
                 // OrderBy is stable, so indicators with the same key keep their insertion order.
-                level.Indicators = level.Indicators.OrderBy(x => ANSSIResultionOrderIndex(x)).ToList();
+                level.Indicators = level.Indicators.OrderBy(x => ANSSIResultOrderIndex(x)).ToList();
             });
             return result.OrderBy(x => x.Level).ToList();
         }

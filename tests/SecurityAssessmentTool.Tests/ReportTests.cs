@@ -189,9 +189,9 @@ namespace SecurityAssessmentTool.Tests
             Assert.Equal(4, appendix.File.Content.Count);
 
             // Level 1 counts the unselected indicator 6 (sorted first); indicator 2 is under both of its levels, before the passed 3.
-            Assert.Equal(new[] { (1, "Weak", "6,1,2", 3, 1, 2), (2, "", "2,3", 2, 0, 1) }, model.ANSIIAppendix.Select(l =>
+            Assert.Equal(new[] { (1, "Weak", "6,1,2", 3, 1, 2), (2, "", "2,3", 2, 0, 1) }, model.ANSSIAppendix.Select(l =>
                 (l.Level, l.Description, Names(l.Indicators), l.TotalCount, l.NotSelectedCount, l.IOECount)));
-            Assert.Equal((1, 2), (model.ANSIIAppendix[1].PassedCount, model.ANSIIAppendix[1].EvaluatedCount));
+            Assert.Equal((1, 2), (model.ANSSIAppendix[1].PassedCount, model.ANSSIAppendix[1].EvaluatedCount));
         }
 
         [Theory]

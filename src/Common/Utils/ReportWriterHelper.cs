@@ -284,7 +284,7 @@ namespace SecurityAssessmentTool.Common.Utils
                 model.CriticalIOCIndicators,
                 model.AdditionalIOCIndicators,
                 model.ResultsCountPerIndicator,
-                ANSSIAppendix = model.Edition.IsGenerateANSSIAppendix ? model.ANSIIAppendix : null,
+                ANSSIAppendix = model.Edition.IsGenerateANSSIAppendix ? model.ANSSIAppendix : null,
                 Files = filesList
             };
             return "var reportData = " + JsonConvert.SerializeObject(report, new StringEnumConverter()) + ";";
