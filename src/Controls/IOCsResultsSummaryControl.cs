@@ -36,7 +36,7 @@ namespace SecurityAssessmentTool.Controls
 			}
 		}
 
-		public static readonly DependencyProperty IndicatorsOfCompromiseProperty = DependencyProperty.Register("IndicatorsOfCompromise", typeof(List<ResIndicator>), typeof(IOCsResultsSummaryControl), new PropertyMetadata((PropertyChangedCallback)null));
+		public static readonly DependencyProperty IndicatorsOfCompromiseProperty = DependencyProperty.Register("IndicatorsOfCompromise", typeof(List<ResIndicator>), typeof(IOCsResultsSummaryControl), new PropertyMetadata(null));
 
 		private const string BottomStr = "Bottom";
 
@@ -227,11 +227,11 @@ namespace SecurityAssessmentTool.Controls
 			if (IndicatorsOfCompromise == null || IndicatorsOfCompromise.Count == 0)
 			{
 				DisplayEmptyState();
-				Solbetec.Logger.TraceInfo("No results to display", (Type)null);
+				Solbetec.Logger.TraceInfo("No results to display");
 			}
 			else
 			{
-				Solbetec.Logger.TraceInfo($"IndicatorsOfCompromise.count = {IndicatorsOfCompromise.Count}", (Type)null);
+				Solbetec.Logger.TraceInfo($"IndicatorsOfCompromise.count = {IndicatorsOfCompromise.Count}");
 				GetData();
 				TotalNumberOfIOCs = IndicatorsOfCompromise.Count;
 				TotalLabelForeground = Application.Current.TryFindResource("solid-greyscale-primary-100") as SolidColorBrush;
@@ -244,12 +244,11 @@ namespace SecurityAssessmentTool.Controls
 		{
 			indicatorsPerSeverity?.Clear();
 			numOfResultsPerSeverity?.Clear();
-			foreach (object value in Enum.GetValues(typeof(Severity)))
+			foreach (object severity in Enum.GetValues(typeof(Severity)))
 			{
-				object severity = value;
-				List<ResIndicator> list = IndicatorsOfCompromise.FindAll((ResIndicator i) => i.Severity == (Severity)severity);
-				Data.Add(new DataPoint(severity.ToString(), list.Count, GetColorPerSeverity(severity.ToString())));
-				SetIndicatorsPerSeverity(severity.ToString(), list);
+				List<ResIndicator> indicatorsOfSeverity = IndicatorsOfCompromise.FindAll((ResIndicator i) => i.Severity == (Severity)severity);
+				Data.Add(new DataPoint(severity.ToString(), indicatorsOfSeverity.Count, GetColorPerSeverity(severity.ToString())));
+				SetIndicatorsPerSeverity(severity.ToString(), indicatorsOfSeverity);
 			}
 		}
 
@@ -259,7 +258,7 @@ namespace SecurityAssessmentTool.Controls
 			TotalNumberOfIOCs = 0;
 			DisplayLabels = false;
 			TotalLabelForeground = Application.Current.TryFindResource("solid-greyscale-primary-600") as SolidColorBrush;
-			ResultsFoundPerSeverity = "No IOCs found";
+			ResultsFoundPerSeverity = NoIOCsFoundStr;
 			ResultsFoundPerSeverityForeground = Application.Current.TryFindResource("solid-greyscale-primary-100") as SolidColorBrush;
 			IOCsToDisplay = string.Empty;
 			ResultsBottomTextPerSeverity = string.Empty;
@@ -290,24 +289,24 @@ namespace SecurityAssessmentTool.Controls
 		private void DisplayIndicatorsList(string severity)
 		{
 			ResultsBottomTextPerSeverity = string.Empty;
-			if (numOfResultsPerSeverity != null && numOfResultsPerSeverity.TryGetValue(severity, out var value))
+			if (numOfResultsPerSeverity != null && numOfResultsPerSeverity.TryGetValue(severity, out var resultsText))
 			{
-				ResultsFoundPerSeverity = value;
-				if (numOfResultsPerSeverity.TryGetValue(severity + "Bottom", out var value2))
+				ResultsFoundPerSeverity = resultsText;
+				if (numOfResultsPerSeverity.TryGetValue(severity + BottomStr, out var bottomText))
 				{
-					ResultsBottomTextPerSeverity = value2;
+					ResultsBottomTextPerSeverity = bottomText;
 				}
 			}
 			else
 			{
-				ResultsFoundPerSeverity = "No IOCs found";
+				ResultsFoundPerSeverity = NoIOCsFoundStr;
 				IOCsToDisplay = string.Empty;
 				return;
 			}
 			ResultsFoundPerSeverityForeground = new SolidColorBrush(GetColorPerSeverity(severity, rgbOnly: true));
-			if (indicatorsPerSeverity != null && indicatorsPerSeverity.TryGetValue(severity, out var value3))
+			if (indicatorsPerSeverity != null && indicatorsPerSeverity.TryGetValue(severity, out var indicatorsText))
 			{
-				IOCsToDisplay = value3;
+				IOCsToDisplay = indicatorsText;
 			}
 			else
 			{
@@ -319,13 +318,13 @@ namespace SecurityAssessmentTool.Controls
 		{
 			if (severity != null)
 			{
-				if (colorPerSeverity.TryGetValue(severity, out var value))
+				if (colorPerSeverity.TryGetValue(severity, out var color))
 				{
 					if (rgbOnly)
 					{
-						return Color.FromRgb(value.R, value.G, value.B);
+						return Color.FromRgb(color.R, color.G, color.B);
 					}
-					return value;
+					return color;
 				}
 				return Color.FromRgb(235, 237, 238);
 			}
@@ -346,34 +345,34 @@ namespace SecurityAssessmentTool.Controls
 			StringBuilder stringBuilder = new StringBuilder();
 			try
 			{
-				List<ResIndicator> list = indicators.OrderBy((ResIndicator o) => o.Name).ToList();
-				string text = string.Empty;
+				List<ResIndicator> orderedIndicators = indicators.OrderBy((ResIndicator o) => o.Name).ToList();
+				string bottomText = string.Empty;
 				if (count <= maxIndicatorsToDisplay)
 				{
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < orderedIndicators.Count; i++)
 					{
-						stringBuilder.Append("• " + TruncateAtWord(list[i].Name) + "\n\n");
+						stringBuilder.Append("• " + TruncateAtWord(orderedIndicators[i].Name) + "\n\n");
 					}
 				}
 				else
 				{
 					for (int j = 0; j < maxIndicatorsToDisplay; j++)
 					{
-						stringBuilder.Append("• " + TruncateAtWord(list[j].Name) + "\n");
+						stringBuilder.Append("• " + TruncateAtWord(orderedIndicators[j].Name) + "\n");
 					}
-					text = $"{maxIndicatorsToDisplay}/{count} {severity} indicators";
+					bottomText = $"{maxIndicatorsToDisplay}/{count} {severity} indicators";
 				}
-				string value = $"{count} {severity}";
-				numOfResultsPerSeverity.Add(severity, value);
-				if (!string.IsNullOrEmpty(text))
+				string resultsText = $"{count} {severity}";
+				numOfResultsPerSeverity.Add(severity, resultsText);
+				if (!string.IsNullOrEmpty(bottomText))
 				{
-					numOfResultsPerSeverity.Add(severity + "Bottom", text);
+					numOfResultsPerSeverity.Add(severity + BottomStr, bottomText);
 				}
 				indicatorsPerSeverity.Add(severity, stringBuilder.ToString());
 			}
 			catch (Exception ex)
 			{
-				Solbetec.Logger.TraceError(ex, (Type)null);
+				Solbetec.Logger.TraceError(ex);
 			}
 		}
 
@@ -383,8 +382,8 @@ namespace SecurityAssessmentTool.Controls
 			{
 				return input;
 			}
-			int num = input.LastIndexOf(" ", maxCharsPerIndicators, StringComparison.InvariantCultureIgnoreCase);
-			return $"{input.Substring(0, (num > 0) ? num : maxCharsPerIndicators).Trim()}…";
+			int lastSpace = input.LastIndexOf(" ", maxCharsPerIndicators, StringComparison.InvariantCultureIgnoreCase);
+			return $"{input.Substring(0, (lastSpace > 0) ? lastSpace : maxCharsPerIndicators).Trim()}…";
 		}
 
 		private void Path_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
