@@ -35,10 +35,10 @@ namespace SecurityAssessmentTool.Controls
             {
                 // Only a double resource replaces the 840 default, since any other type gives null
                 // here. The value is stored in a static, so later instances start from it.
-                double? ObjWidth = Application.Current.TryFindResource("MainWindowWidthw") as double?;
+                double? resourceWidth = Application.Current.TryFindResource("MainWindowWidthw") as double?;
 
-                if (ObjWidth.HasValue)
-                    windowWidth = (double)ObjWidth;
+                if (resourceWidth.HasValue)
+                    windowWidth = (double)resourceWidth;
 
                 Style EllipseStyle = this.Resources["StepEllipse"] as Style;
                 EllipseStyle.Setters.Add(new Setter(WidthProperty, ellipseHeightAndWidth));

@@ -65,8 +65,8 @@ namespace SecurityAssessmentTool.Model
             var allCatDic = ResultsStore.GetResultCategories(false, false, false).ToDictionary(x => x.ID, x => x);
             var customCatDic = ResultsStore.GetResultCategories(false, true, false).ToDictionary(x => x.ID, x => x);
             var selectedIndicators = ResultsStore.GetResultIndicators(false, false, false).Where(i => i.Selected).ToList();
-            var customIndicators = ResultsStore.GetResultIndicators(false, false, true);
-            var builtInIndicators = ResultsStore.GetResultIndicators(false, true, false);
+            var builtInIndicators = ResultsStore.GetResultIndicators(false, false, true);
+            var customIndicators = ResultsStore.GetResultIndicators(false, true, false);
 
             IOEsIndicators = ResultsStore.GetFailedIndicators(null, IsCustom);
             CompromisedIndicators = ResultsStore.GetCompromisedIndicators(null, IsCustom);
@@ -82,8 +82,8 @@ namespace SecurityAssessmentTool.Model
             NotRelevantCount = !IsCustom ? reportResult.NotRelevant : customReportResult.NotRelevant;
             
             // Both branches key the categories from the full category dictionary.
-            ReportCategories = !IsCustom ? reportGenHelper.CreateCategoryIndicatorsDictionary(allCatDic, customIndicators) :
-                reportGenHelper.CreateCategoryIndicatorsDictionary(allCatDic, builtInIndicators);
+            ReportCategories = !IsCustom ? reportGenHelper.CreateCategoryIndicatorsDictionary(allCatDic, builtInIndicators) :
+                reportGenHelper.CreateCategoryIndicatorsDictionary(allCatDic, customIndicators);
         }
     }
 }

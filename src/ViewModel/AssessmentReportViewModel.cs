@@ -141,8 +141,8 @@ namespace SecurityAssessmentTool.ViewModel
                 SaveFileDialogService.InitialDirectory = HTMLCreationService.ReportHtmlDirectory;
                 // Only an explicit true continues. False or null means the user cancelled, and
                 // nothing is saved.
-                bool? showDlogResille = SaveFileDialogServiceExtensions.ShowDialog(SaveFileDialogService);
-                if (showDlogResille == true)
+                bool? dialogResult = SaveFileDialogServiceExtensions.ShowDialog(SaveFileDialogService);
+                if (dialogResult == true)
                 {
                     string saveFileName = SaveFileDialogService.File.GetFullName();
                     string errMess;

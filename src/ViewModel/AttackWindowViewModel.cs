@@ -228,7 +228,7 @@ namespace SecurityAssessmentTool.ViewModel
             var dateEdit = sender as DateEdit;
             var dateNavigator = LayoutTreeHelper.GetVisualChildren(dateEdit.PopupRoot)
                                                                       .OfType<DateNavigator>().FirstOrDefault();
-            dateNavigator.SelectedDatesChanged += Obj_StartDateChanged;
+            dateNavigator.SelectedDatesChanged += DateNavigator_SelectedDatesChanged;
         }
 
         public void PopupClosing(object sender, ClosingPopupEventArgs e)
@@ -238,7 +238,7 @@ namespace SecurityAssessmentTool.ViewModel
                                                                       .OfType<DateNavigator>().FirstOrDefault();
             // Unsubscribing on close pairs with the subscription made on open, so handlers do not
             // pile up across repeated openings.
-            dateNavigator.SelectedDatesChanged -= Obj_StartDateChanged;
+            dateNavigator.SelectedDatesChanged -= DateNavigator_SelectedDatesChanged;
 
             Thread.CurrentThread.CurrentCulture = CurrentCulture;
         }
@@ -273,7 +273,7 @@ namespace SecurityAssessmentTool.ViewModel
             TimePickerEnabled = MaxNumberOfDaysAllowed > 0;
         }
 
-        void Obj_StartDateChanged(object sender, EventArgs e)
+        void DateNavigator_SelectedDatesChanged(object sender, EventArgs e)
         {
             startDateSelection = StartDatePickerEnum.DatePicker;
         }

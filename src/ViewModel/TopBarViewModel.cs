@@ -20,10 +20,10 @@ namespace SecurityAssessmentTool.ViewModel
         /// </summary>
         public static TopBarViewModel Create(string header)
         {
-            var obj = ViewModelSource.Create(() => new TopBarViewModel());
-            obj.Caption = header;
-            obj.Selected = false;
-            return obj;
+            var item = ViewModelSource.Create(() => new TopBarViewModel());
+            item.Caption = header;
+            item.Selected = false;
+            return item;
         }
     }
 }

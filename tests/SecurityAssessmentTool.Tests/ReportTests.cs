@@ -77,12 +77,12 @@ namespace SecurityAssessmentTool.Tests
                 });
             }
             ResultsStore.ResultsStore store = StoresTests.Results(config, IndicatorsADType.AD);
-            List<ResIndicator> r = store.GetResultIndicators(false);
-            Run(r[0], ExecutionState.Completed, ScriptStatus.Failed, Result("a", true), Result("b", false), Result("c", false));
-            Run(r[1], ExecutionState.Completed, ScriptStatus.Failed, PSObject.AsPSObject(new { Name = "d" }));
-            Run(r[2], ExecutionState.Completed, ScriptStatus.Pass);
-            Run(r[3], ExecutionState.Failed, ScriptStatus.Unknown);
-            Run(r[4], ExecutionState.Completed, ScriptStatus.Error);
+            List<ResIndicator> indicators = store.GetResultIndicators(false);
+            Run(indicators[0], ExecutionState.Completed, ScriptStatus.Failed, Result("a", true), Result("b", false), Result("c", false));
+            Run(indicators[1], ExecutionState.Completed, ScriptStatus.Failed, PSObject.AsPSObject(new { Name = "d" }));
+            Run(indicators[2], ExecutionState.Completed, ScriptStatus.Pass);
+            Run(indicators[3], ExecutionState.Failed, ScriptStatus.Unknown);
+            Run(indicators[4], ExecutionState.Completed, ScriptStatus.Error);
             return Write(store, config, new Settings { MaxNumScriptResultsInReport = 2 }, edition);
         }
 
@@ -97,7 +97,7 @@ namespace SecurityAssessmentTool.Tests
 
         private static JObject Script(string file) => JObject.Parse(Regex.Match(File.ReadAllText(file), @"= (\{.*\});$", RegexOptions.Singleline).Groups[1].Value);
 
-        private static string Names(IEnumerable<Guid> ids) => ids == null ? null : string.Join(",", ids.Select(id => id.ToByteArray()[0]));
+        private static string Numbers(IEnumerable<Guid> ids) => ids == null ? null : string.Join(",", ids.Select(id => id.ToByteArray()[0]));
 
         [Fact]
         public void ShippedADRunIsWrittenAsAFolderWithThePageTheReportAndEachIndicatorsData()
@@ -178,8 +178,8 @@ namespace SecurityAssessmentTool.Tests
         {
             ReportModel model = Report(postBreach ? new PostBreachEdition() : new CommunityEdition()).Model;
 
-            Assert.Equal(("1", "2", "4,5"), (Names(model.CriticalFailedIndicators), Names(model.AdditionalIOEIndicators), Names(model.FailedToRunIndicators)));
-            Assert.Equal(postBreach ? ("1", "") : (null, null), (Names(model.CriticalIOCIndicators), Names(model.AdditionalIOCIndicators)));
+            Assert.Equal(("1", "2", "4,5"), (Numbers(model.CriticalFailedIndicators), Numbers(model.AdditionalIOEIndicators), Numbers(model.FailedToRunIndicators)));
+            Assert.Equal(postBreach ? ("1", "") : (null, null), (Numbers(model.CriticalIOCIndicators), Numbers(model.AdditionalIOCIndicators)));
             Assert.Equal(new Dictionary<Guid, int> { [new Guid(1, 0, 0, new byte[8])] = 3, [new Guid(2, 0, 0, new byte[8])] = 1 }, model.ResultsCountPerIndicator);
 
             AppendixModel appendix = model.Appendices.Single();
@@ -190,7 +190,7 @@ namespace SecurityAssessmentTool.Tests
 
             // Level 1 counts the unselected indicator 6 (sorted first); indicator 2 is under both of its levels, before the passed 3.
             Assert.Equal(new[] { (1, "Weak", "6,1,2", 3, 1, 2), (2, "", "2,3", 2, 0, 1) }, model.ANSSIAppendix.Select(l =>
-                (l.Level, l.Description, Names(l.Indicators), l.TotalCount, l.NotSelectedCount, l.IOECount)));
+                (l.Level, l.Description, Numbers(l.Indicators), l.TotalCount, l.NotSelectedCount, l.IOECount)));
             Assert.Equal((1, 2), (model.ANSSIAppendix[1].PassedCount, model.ANSSIAppendix[1].EvaluatedCount));
         }
 
@@ -211,8 +211,8 @@ namespace SecurityAssessmentTool.Tests
             Assert.StartsWith("ShortName,Name," + targetColumns + ",Runtime,Score,Severity,Weight,Category,ANSSI_1,ANSSI_2,Description,Likelihood of compromise,Result message,Number of results," + resultColumns, resultsHeader);
             Assert.Equal(6, results.Data.Count - 1);
             List<string> first = results.Data[1].Select(c => c.Value).ToList();
-            int o = postBreach ? 1 : 0;
-            Assert.Equal(("IOE found", "vuln1_a", "", "Message Failed", "3", "Ind1"), (first[3 + o], first[9 + o], first[10 + o], first[13 + o], first[14 + o], results.Data[1][15 + o].HyperlinkToSheet));
+            int offset = postBreach ? 1 : 0;
+            Assert.Equal(("IOE found", "vuln1_a", "", "Message Failed", "3", "Ind1"), (first[3 + offset], first[9 + offset], first[10 + offset], first[13 + offset], first[14 + offset], results.Data[1][15 + offset].HyperlinkToSheet));
             if (postBreach)
             {
                 Assert.Equal(("Yes", "No", "No"), (first[3], results.Data[2][3].Value, first[17]));

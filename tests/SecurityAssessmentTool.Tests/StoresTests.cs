@@ -111,14 +111,14 @@ namespace SecurityAssessmentTool.Tests
         public void TotalsCountEachOutcomeByKind()
         {
             ResultsStore.ResultsStore results = Results(Config());
-            List<ResIndicator> r = results.GetResultIndicators(false);
+            List<ResIndicator> indicators = results.GetResultIndicators(false);
             PSObject inWindow = new PSObject();
             inWindow.Properties.Add(new PSNoteProperty("InAttackWindow", true));
-            Run(r[0], ExecutionState.Completed, ScriptStatus.Pass);
-            Run(r[1], ExecutionState.Completed, ScriptStatus.Failed, inWindow);
-            Run(r[2], ExecutionState.Failed);
-            Run(r[3], ExecutionState.Completed, ScriptStatus.NotRelevant);
-            r[4].State = ExecutionState.Aborted;
+            Run(indicators[0], ExecutionState.Completed, ScriptStatus.Pass);
+            Run(indicators[1], ExecutionState.Completed, ScriptStatus.Failed, inWindow);
+            Run(indicators[2], ExecutionState.Failed);
+            Run(indicators[3], ExecutionState.Completed, ScriptStatus.NotRelevant);
+            indicators[4].State = ExecutionState.Aborted;
             results.StartAssessment(new RiskAssessment());
 
             ReportResult total = results.GetTotalResult();
@@ -162,13 +162,13 @@ namespace SecurityAssessmentTool.Tests
             int completions = 0;
             results.IndicatorStateChanged += (s, e) => changes.Add((e.State, e.IsCompletedState, e.TotalCompletedCount));
             results.ExecutionCompleted += (s, e) => completions++;
-            List<ResIndicator> r = results.GetResultIndicators(true);
+            List<ResIndicator> indicators = results.GetResultIndicators(true);
 
-            Run(r[0], ExecutionState.Completed, ScriptStatus.Pass);
-            r[0].State = ExecutionState.Completed;
+            Run(indicators[0], ExecutionState.Completed, ScriptStatus.Pass);
+            indicators[0].State = ExecutionState.Completed;
             Assert.Equal(0, completions);
             Assert.Equal((2, 1), (results.GetResultCategories(true)[0].TotalSelectedCount, results.GetResultCategories(true)[0].CompletedCount));
-            r[1].State = ExecutionState.Aborted;
+            indicators[1].State = ExecutionState.Aborted;
             Assert.Equal(new[] { (ExecutionState.InProgress, false, 0), (ExecutionState.Completed, true, 1), (ExecutionState.Aborted, true, 2) }, changes);
             Assert.Equal(1, completions);
         }

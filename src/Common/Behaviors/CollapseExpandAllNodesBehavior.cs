@@ -49,19 +49,19 @@ namespace SecurityAssessmentTool.Common.Behaviors
         {
             // Accordions are collected before the tree changes. Only those already in the visual
             // tree are affected, not ones created by the expand itself.
-            List<AccordionControl> GetChildControls = LayoutTreeHelper.GetVisualChildren(TreeListView).OfType<AccordionControl>().ToList();
+            List<AccordionControl> accordionControls = LayoutTreeHelper.GetVisualChildren(TreeListView).OfType<AccordionControl>().ToList();
 
             if (Type == ExpandCollapseType.Collapse)
             {
                 // Tree nodes are collapsed first, then each collected accordion.
                 TreeListView.CollapseAllNodes();
-                GetChildControls.ForEach(x => x.CollapseAll());
+                accordionControls.ForEach(x => x.CollapseAll());
             }
             else if (Type == ExpandCollapseType.Expand)
             {
                 // Tree nodes are expanded first, then each collected accordion.
                 TreeListView.ExpandAllNodes();
-                GetChildControls.ForEach(x => x.ExpandAll());
+                accordionControls.ForEach(x => x.ExpandAll());
             }
         }
     }

@@ -7,7 +7,7 @@ namespace SecurityAssessmentTool.Common.Services
     public class SingleInstanceService : ServiceBase, ISingleInstanceService
     {
         private RunningInstance runningInstance;
-        private readonly int timeoutInSec = 1000;
+        private readonly int timeoutInMs = 1000;
 
         /// <summary>
         /// Fixed identifier shared by every launch. Changing it stops this check from seeing
@@ -48,7 +48,7 @@ namespace SecurityAssessmentTool.Common.Services
 
         protected virtual void InitRunningInstance()
         {
-            runningInstance = new RunningInstance(timeoutInSec, appIdentificator);
+            runningInstance = new RunningInstance(timeoutInMs, appIdentificator);
         }
     }
 }

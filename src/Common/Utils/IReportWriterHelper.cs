@@ -32,7 +32,7 @@ namespace SecurityAssessmentTool.Common.Utils {
         /// Returns raw bytes, a type the byte[] SaveFile overload accepts directly.
         /// </summary>
         byte[] GetPdfContent(string parsedTemplate, string tempFilesPath);
-        string AddStyleToTemplate(string parsedTemplare, string pathToStyle);
+        string AddStyleToTemplate(string parsedTemplate, string styleContent);
         /// <summary>
         /// createIfNotExists defaults to false when the caller omits it.
         /// </summary>

@@ -233,11 +233,11 @@ namespace SecurityAssessmentTool.Common.Utils
         }
 
         /// <summary>
-        /// pathToStyle is the CSS text itself, put in a style element of the page.
+        /// styleContent is the CSS text itself, put in a style element of the page.
         /// </summary>
-        public string AddStyleToTemplate(string parsedTemplare, string pathToStyle)
+        public string AddStyleToTemplate(string parsedTemplate, string styleContent)
         {
-            return InsertIntoHead(parsedTemplare, $"<style>{pathToStyle}</style>");
+            return InsertIntoHead(parsedTemplate, $"<style>{styleContent}</style>");
         }
 
         /// <summary>

@@ -51,9 +51,9 @@ namespace SecurityAssessmentTool.Common.Utils
             PageType moduleName;
 
             bool showAttackWindow = edition != null && edition.ShowAttackWindow;
-            // && binds tighter than ||, so this reads (Topology and no attack window) or (first
-            // enum value and no custom indicators); either case skips exactly one page.
-            if ((type == PageType.Topology && !showAttackWindow) || type == default(PageType) && !hasCustomIndicators)
+            // && binds tighter than ||, so this reads (Topology and no attack window) or
+            // (EULA and no custom indicators); either case skips exactly one page.
+            if ((type == PageType.Topology && !showAttackWindow) || type == PageType.EULA && !hasCustomIndicators)
             {
                 // Two steps ahead can fall past the last member; GetModuleKey then throws instead
                 // of returning a page key.
