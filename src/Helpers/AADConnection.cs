@@ -278,8 +278,7 @@ namespace SecurityAssessmentTool.Helpers
                     Logger.TraceInfo($"Successfully retrieved permissions list for TenantAppId = {tenantAppId}. Count = {permissionsList.Count}");
                     if (permissionsList.Count > 0)
                     {
-                        var debug = String.Join("; ", permissionsList);
-                        Logger.TraceDebug("Permissions list: = " + debug);
+                        Logger.TraceDebug("Permissions list: = " + String.Join("; ", permissionsList));
                     }
                 }
             }

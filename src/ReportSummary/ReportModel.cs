@@ -37,9 +37,7 @@ namespace SecurityAssessmentTool.ReportSummary
                 // error is logged and rethrown.
                 foreach (var item in totalReportCategories)
                 {
-                    var category = item.Key;
-                    var categoryIndicators = item.Value;
-                    indicators.AddRange(categoryIndicators);
+                    indicators.AddRange(item.Value);
                 }
 
                 // Only selected indicators feed severity lists, result counts and appendices. The

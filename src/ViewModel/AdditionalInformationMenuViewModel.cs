@@ -64,8 +64,7 @@ namespace SecurityAssessmentTool.ViewModel
             aboutMsg.AppendLine("<a href=\"https://www.vendor.example/support/\">https://www.vendor.example/support/</a>");
             aboutMsg.AppendLine();
             aboutMsg.AppendLine("© 2022 Solbetec. All rights reserved. ");
-            MessageBoxCommon.MessageBoxType aboutMsgboxType = MessageBoxCommon.MessageBoxType.Information;
-            MessageBoxService.ShowDialog(aboutMsg.ToString(), "ABOUT", aboutMsgboxType);
+            MessageBoxService.ShowDialog(aboutMsg.ToString(), "ABOUT", MessageBoxCommon.MessageBoxType.Information);
         }
 
         private void AdditionalInformationViewModel_Navigation(object sender, NavigationEventArgs e)

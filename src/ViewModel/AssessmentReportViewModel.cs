@@ -194,7 +194,7 @@ namespace SecurityAssessmentTool.ViewModel
                     {
                         // The prompt is shown through the application dispatcher, so it runs on
                         // the UI thread. Process.Start on a folder opens it in the shell.
-                        Application.Current.Dispatcher.Invoke((Action)delegate
+                        Application.Current.Dispatcher.Invoke(delegate
                         {
                             var msgShowResult = MessageBoxService.ShowConfirm("Saved successfully. Would you like to open output folder?", "Information", MessageBoxCommon.MessageBoxType.Information);
                             if (msgShowResult == MessageBoxCommon.CustomMessageResult.Yes)
@@ -219,7 +219,7 @@ namespace SecurityAssessmentTool.ViewModel
             // SaveAs CSV failed
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                Application.Current.Dispatcher.Invoke(delegate
                 {
                     MessageBoxService.ShowDialog(errorMessage, "Error", MessageBoxCommon.Buttons.OK, MessageBoxCommon.MessageBoxType.Error);
                 });
@@ -513,7 +513,7 @@ namespace SecurityAssessmentTool.ViewModel
 
                     if (!string.IsNullOrEmpty(errorMessage))
                     {
-                        Application.Current.Dispatcher.Invoke((Action)delegate
+                        Application.Current.Dispatcher.Invoke(delegate
                         {
                             MessageBoxService.ShowDialog(errorMessage, "Error", MessageBoxCommon.Buttons.OK, MessageBoxCommon.MessageBoxType.Error);
                         });
@@ -527,7 +527,7 @@ namespace SecurityAssessmentTool.ViewModel
             {
                 errorMessage = "Failed to save security assessment report.\nInternal Error.\n" + UserMessages.ContactSolbetecSupport;
                 Logger.TraceError("Failed to initialize Summary: ", ex);
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                Application.Current.Dispatcher.Invoke(delegate
                 {
                     MessageBoxService.ShowDialog(errorMessage, "Error", MessageBoxCommon.Buttons.OK, MessageBoxCommon.MessageBoxType.Error);
                 });
@@ -585,7 +585,7 @@ namespace SecurityAssessmentTool.ViewModel
             // C:\Out\Report_1\Report_1.html. The service path is treated as a folder named after
             // the report.
             string htmlFilePath = Path.Combine(HTMLCreationService.ReportHtmlFilePath, filePathArr[filePathArr.Length - 1] + ".html");
-            Application.Current.Dispatcher.Invoke((Action)delegate
+            Application.Current.Dispatcher.Invoke(delegate
             {
                 ReportHTMLFilePath = htmlFilePath;
                 // Re-queries the PDF command now that a report path exists.

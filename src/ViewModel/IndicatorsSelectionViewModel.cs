@@ -213,16 +213,12 @@ namespace SecurityAssessmentTool.ViewModel
 
         public List<Indicator> FilterOutCustomIndicators(List<Indicator> indicatorList)
         {
-            indicatorList = indicatorList.Where(i => i.CustomIndicator == false).Select(i => i).ToList();
-
-            return indicatorList;
+            return indicatorList.Where(i => i.CustomIndicator == false).ToList();
         }
 
         public List<Indicator> FilterOutSolbetecIndicators(List<Indicator> indicatorList)
         {
-            indicatorList = indicatorList.Where(i => i.CustomIndicator == true).Select(i => i).ToList();
-
-            return indicatorList;
+            return indicatorList.Where(i => i.CustomIndicator == true).ToList();
         }
 
         public void FilterItemAll()

@@ -50,7 +50,7 @@ namespace AADServer
 
             RouteGroupBuilder v1 = app.MapGroup("/v1.0").AddEndpointFilter(async (context, next) =>
                 context.HttpContext.Request.Headers.Authorization == "Bearer " + token ? await next(context)
-                    : (object)Results.Json(new { error = new { code = "InvalidAuthenticationToken", message = "Access token is empty or not valid." } }, statusCode: 401));
+                    : Results.Json(new { error = new { code = "InvalidAuthenticationToken", message = "Access token is empty or not valid." } }, statusCode: 401));
             v1.MapGet("/organization", () => Results.Json(new { value = new[] { new { id = data.Tenant, displayName = data.OrganizationName } } }));
             v1.MapGet("/servicePrincipals", ([FromQuery(Name = "$filter")] string filter) =>
             {

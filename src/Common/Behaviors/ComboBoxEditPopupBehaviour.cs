@@ -12,7 +12,7 @@ namespace SecurityAssessmentTool.Common.Behaviors
     /// </summary>
     public class ComboBoxEditPopupBehaviour : Behavior<ComboBoxEdit>
     {
-        private ComboBoxEdit ComboBoxEdit => (ComboBoxEdit)AssociatedObject;
+        private ComboBoxEdit ComboBoxEdit => AssociatedObject;
         
         protected override void OnAttached()
         {

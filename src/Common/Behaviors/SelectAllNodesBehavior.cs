@@ -103,9 +103,7 @@ namespace SecurityAssessmentTool.Common.Behaviors
                 }
             }
 
-            bool? isAllSelected = NestedCheckboxUtil.GetNestedCheckboxValue(CheckNodesCount, visibleCount);
-
-            return isAllSelected;
+            return NestedCheckboxUtil.GetNestedCheckboxValue(CheckNodesCount, visibleCount);
         }
     }
 }

@@ -85,13 +85,10 @@ namespace SecurityAssessmentTool.Common.Services
                 SetReportPath(reportFolder, reportName);
                 Model = reportWriterHelper.InitReportModel(reportDataList, generalConfig, settings, "logo", edition, ReportHtmlFilePath, attackWindowStartDateTime, attackWindowEndDateTime, packageVersion, totalReportCategories);
 
-                ReturnCode returnCode = ReturnCode.Success;
-
                 // JSON is written first. It rethrows on failure, so the catch below returns Error
                 // and no HTML page is written.
                 CreateAndSaveJsonReport(ReportHtmlFilePath, settings);
-                returnCode = SaveHtmlReport(edition, reportName);
-                return returnCode;
+                return SaveHtmlReport(edition, reportName);
             }
             catch (Exception ex)
             {
