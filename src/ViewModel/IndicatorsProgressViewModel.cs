@@ -68,7 +68,7 @@ namespace SecurityAssessmentTool.ViewModel
                     completedCnt = value;
                     if (Indicators != null && Indicators.Count > 0)
                     {
-                        PassedCount = IndicatorProgressVmHelper.GetIndicatorsCountByStatus(Indicators, IndicatorProgressStatus.Success); ;
+                        PassedCount = IndicatorProgressVmHelper.GetIndicatorsCountByStatus(Indicators, IndicatorProgressStatus.Success);
                         // Both Failed and FailedToRun count as failed, so 3 Failed plus 1
                         // FailedToRun shows 4.
                         FailedCount = IndicatorProgressVmHelper.GetIndicatorsCountByStatus(Indicators, IndicatorProgressStatus.Failed) + 
